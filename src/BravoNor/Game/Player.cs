@@ -5,14 +5,11 @@ namespace stenciL.InGame
 	using System.Collections.Generic;
 	using System.Linq;
 
-	using Animations;
 	using GameModes;
 	using GameObjects;
 	using i18n;
-	using InGame.GameObjects.Impulses;
 	using SpriteSheetRuntime;
 	using HUD;
-	using Achievements;
 
 	using Microsoft.Xna.Framework;
 	using Microsoft.Xna.Framework.Input;

@@ -8,7 +8,7 @@ namespace stenciL.GameStates
 	using InGame.GameModes;
 	using NuclearWinter;
     using NuclearWinter.GameFlow;
-    using NuclearWinter.Resolution;
+    using static NuclearWinter.Resolution;
     using SpriteSheetRuntime;
     using VectorLevel.LevelPack;
 	using Microsoft.Xna.Framework.Graphics;

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using NuclearWinter.Animation;
 using NuclearWinter.GameFlow;
-using NuclearWinter.UI;
 using stenciL.InGame.GameModes;
 using VectorLevel;
 using VectorLevel.Entities;

@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using NuclearWinter.Animation;
 using NuclearWinter.GameFlow;
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 using stenciL.i18n;
 using stenciL.InGame;
 using stenciL.InGame.GameModes;

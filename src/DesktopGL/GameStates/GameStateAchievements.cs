@@ -9,12 +9,10 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Storage;
 
 using VectorLevel.LevelPack;
 using NuclearWinter;
 using NuclearWinter.GameFlow;
-using NuclearWinter.Resolution;
 using stenciL.i18n;
 #endregion
 

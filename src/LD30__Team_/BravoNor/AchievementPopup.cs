@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 
 using NuclearWinter.Animation;
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 
 namespace stenciL
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using NuclearWinter.Save;
 
 namespace stenciL
 {

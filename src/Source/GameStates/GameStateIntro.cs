@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 
 using NuclearWinter.GameFlow;
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 
 namespace stenciL.GameStates
 {

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Input;
 using NuclearWinter.Animation;
 using stenciL.InGame;
 using NuclearWinter.Input;
-using NuclearWinter.Core;
 
 namespace stenciL
 {

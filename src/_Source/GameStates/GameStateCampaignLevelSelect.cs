@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 using NuclearWinter.GameFlow;
 using stenciL.InGame;
 using stenciL.InGame.GameModes;

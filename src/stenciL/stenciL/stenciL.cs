@@ -10,15 +10,11 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Storage;
 
 using NuclearWinter;
-using NuclearWinter.Physics;
 using NuclearWinter.GameFlow;
 
 using VectorUI;
-using VectorUI.Menus;
-using VectorUI.Widgets;
 
 using VectorLevel;
 using VectorLevel.Entities;

@@ -12,7 +12,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using NuclearWinter;
 using NuclearWinter.Animation;
 using NuclearWinter.GameFlow;
-using NuclearWinter.UI;
 using stenciL.InGame;
 using VectorLevel.LevelPack;
 using VectorUI;

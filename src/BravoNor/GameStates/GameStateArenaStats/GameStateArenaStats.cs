@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using System.Media;
 using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -11,21 +10,13 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using NuclearWinter;
 using NuclearWinter.Animation;
-using NuclearWinter.Box2D;
 using NuclearWinter.GameFlow;
-using NuclearWinter.SpriteSheets;
-using NuclearWinter.VectorGraphics;
-using NuclearWinter.VectorLevels;
-using stenciL.Content;
 using stenciL.i18n;
 using stenciL.InGame;
 using stenciL.InGame.GameModes;
 using stenciL.InGame.GameObjects;
 using stenciL.InGame.HUD;
 using stenciL.InGame.Particles;
-using stenciL.InputDevices;
-using stenciL.MenuItems;
-using stenciL.SaveData;
 using Color = Microsoft.Xna.Framework.Color;
 using Math = System.Math;
 
@@ -405,7 +396,7 @@ namespace stenciL.GameStates
 
                 PlayerIndex playerIndex = PlayerIndex.One;
 
-                if ( mGame.GamePadMgr.WasButtonJustPressed( Buttons.A, null, ref playerIndex ) )
+                if ( mGame.GamePadMgr.WasButtonJustPressed( Buttons.A, null, out playerIndex ) )
                 {
                     mabReadyPlayers[ ( int )playerIndex ] = true;
 
@@ -424,8 +415,8 @@ namespace stenciL.GameStates
                     }
                 }
 
-                if ( mGame.GamePadMgr.WasButtonJustPressed( Buttons.B, null, ref playerIndex ) ||
-                     mGame.GamePadMgr.WasButtonJustPressed( Buttons.Back, null, ref playerIndex ) )
+                if ( mGame.GamePadMgr.WasButtonJustPressed( Buttons.B, null, out playerIndex ) ||
+                     mGame.GamePadMgr.WasButtonJustPressed( Buttons.Back, null, out playerIndex ) )
                 {
                     if ( mGameInstance.Players.ContainsKey( ( int )playerIndex ) && mGameInstance.Players[ ( int )playerIndex ] != null )
                     {

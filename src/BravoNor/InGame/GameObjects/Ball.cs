@@ -8,7 +8,7 @@ using Box2D.XNA;
 using stenciL.InGame.Particles;
 using Microsoft.Xna.Framework.Audio;
 using stenciL.InGame.GameModes;
-using Achievements;
+using static stenciL.Achievements;
 
 namespace stenciL.InGame.GameObjects
 {

@@ -4,7 +4,6 @@ using VectorLevel.Entities;
 using Microsoft.Xna.Framework.Graphics;
 using Box2D.XNA;
 using Microsoft.Xna.Framework;
-using VectorMath;
 
 namespace stenciL.InGame.GameObjects
 {

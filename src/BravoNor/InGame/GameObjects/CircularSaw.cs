@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using VectorLevel.Entities;
 using Box2D.XNA;
-using stenciL.Graphics;
 
 namespace stenciL.InGame.GameObjects
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using VectorLevel.Entities;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using NuclearWinter.Animations;
 using Microsoft.Xna.Framework.Audio;
 using stenciL.InGame.Particles;
 

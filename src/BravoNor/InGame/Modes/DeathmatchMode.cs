@@ -8,7 +8,7 @@ namespace stenciL.InGame.GameModes
 	using System.Text;
 
 	using Microsoft.Xna.Framework;
-	using Achievements;
+	using static Achievements;
 	using InGame.GameObjects;
 	using i18n;
 

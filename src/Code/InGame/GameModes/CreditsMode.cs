@@ -9,14 +9,8 @@ using Microsoft.Xna.Framework.Graphics;
 
 using SpriteSheetRuntime;
 
-using stenciL.Core;
-using stenciL.Data;
-using stenciL.Network.Packets;
 using stenciL.InGame;
-using stenciL.InGame.Powers;
 using stenciL.InGame.GameObjects;
-using stenciL.InGame.GameObjects.BossInterfaces;
-using stenciL.InGame.GameObjects.Vehicles;
 using VectorLevel.Entities;
 
 using NuclearWinter;

@@ -11,15 +11,11 @@ using Box2D.XNA;
 
 using SpriteSheetRuntime;
 
-using stenciL.Data;
-using stenciL.Collision;
 using stenciL.InGame;
 using stenciL.InGame.GameModes;
 using stenciL.InGame.GameObjects;
-using stenciL.InGame.GameObjects.Vehicles;
 using VectorLevel;
 using VectorLevel.Entities;
-using stenciL.Network.Packets;
 
 namespace stenciL.InGame.GameObjects
 {
@@ -70,7 +66,7 @@ namespace stenciL.InGame.GameObjects
             IsAvailable = false;
 
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = (Marker.Position + new Vector2(mCheckPointTex.Width / 2.0f, mCheckPointTex.Height / 2.0f)) / stenciL.GameSettings.fWorldScale;
+            bodyDef.position = (Marker.Position + new Vector2(mCheckPointTex.Width / 2.0f, mCheckPointTex.Height / 2.0f)) / GameInstance.PhysicsRatio;
             bodyDef.type = BodyType.Static;
 
             mBody = mGameInstance.Physics.CreateBody(bodyDef);

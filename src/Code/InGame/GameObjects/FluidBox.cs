@@ -9,8 +9,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Box2D.XNA;
 
-using stenciL.Content;
-using stenciL.Collision;
 using stenciL.InGame;
 using stenciL.InGame.GameModes;
 using stenciL.InGame.Particles;
@@ -82,13 +80,13 @@ namespace stenciL.InGame.GameObjects
             BodyDef bodyDef = new BodyDef();
             bodyDef.type = BodyType.Static;
             bodyDef.userData = this;
-            bodyDef.position = mAABB.GetCenter() / stenciL.GameSettings.fWorldScale;
+            bodyDef.position = mAABB.GetCenter() / GameInstance.PhysicsRatio;
 
             mBody = mGameInstance.Physics.CreateBody(bodyDef);
 
             FixtureDef fixtureDef = new FixtureDef();
             PolygonShape polygonShape = new PolygonShape();
-            polygonShape.SetAsBox(mAABB.GetExtents().X / stenciL.GameSettings.fWorldScale, mAABB.GetExtents().Y / stenciL.GameSettings.fWorldScale);
+            polygonShape.SetAsBox(mAABB.GetExtents().X / GameInstance.PhysicsRatio, mAABB.GetExtents().Y / GameInstance.PhysicsRatio);
             fixtureDef.shape = polygonShape;
             fixtureDef.isSensor = true;
             fixtureDef.friction = 5.0f;
@@ -170,9 +168,9 @@ namespace stenciL.InGame.GameObjects
                             }
                         }
 
-                        if (overlappingBody.Position.Y < (mAABB.lowerBound.Y + 100.0f) / stenciL.GameSettings.fWorldScale)
+                        if (overlappingBody.Position.Y < (mAABB.lowerBound.Y + 100.0f) / GameInstance.PhysicsRatio)
                         {
-                            int iIndex = Math.Max(0, Math.Min(miPartCount, (int)((overlappingBody.Position.X * stenciL.GameSettings.fWorldScale - (float)mAABB.lowerBound.X) / (mAABB.upperBound.X - mAABB.lowerBound.X) * (float)miPartCount)));
+                            int iIndex = Math.Max(0, Math.Min(miPartCount, (int)((overlappingBody.Position.X * GameInstance.PhysicsRatio - (float)mAABB.lowerBound.X) / (mAABB.upperBound.X - mAABB.lowerBound.X) * (float)miPartCount)));
                             float fLinearSpeed = Math.Max(0.0f, overlappingBody.GetLinearVelocity().Length());
 
                             maVertexForces[iIndex] += fLinearSpeed;
@@ -186,10 +184,10 @@ namespace stenciL.InGame.GameObjects
                         {
                             mBubbleEmitter.SpawnParticles(
                                 new Vector2(
-                                overlappingBody.Position.X * stenciL.GameSettings.fWorldScale,
-                                Math.Max(mAABB.lowerBound.Y + 25.0f, overlappingBody.Position.Y * stenciL.GameSettings.fWorldScale)
+                                overlappingBody.Position.X * GameInstance.PhysicsRatio,
+                                Math.Max(mAABB.lowerBound.Y + 25.0f, overlappingBody.Position.Y * GameInstance.PhysicsRatio)
                                 ),
-                                Math.Min(5, (int)(overlappingBody.GetLinearVelocity().Length() * stenciL.GameSettings.fWorldScale / 300.0f)));
+                                Math.Min(5, (int)(overlappingBody.GetLinearVelocity().Length() * GameInstance.PhysicsRatio / 300.0f)));
                         }
                         
                         if (overlappingObject != null)

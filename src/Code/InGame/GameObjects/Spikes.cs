@@ -10,15 +10,11 @@ using Box2D.XNA;
 
 using SpriteSheetRuntime;
 
-using stenciL.Data;
-using stenciL.Collision;
 using stenciL.InGame;
 using stenciL.InGame.GameModes;
 using stenciL.InGame.GameObjects;
-using stenciL.InGame.GameObjects.Vehicles;
 using VectorLevel;
 using VectorLevel.Entities;
-using stenciL.Network.Packets;
 
 namespace stenciL.InGame.GameObjects
 {
@@ -57,7 +53,7 @@ namespace stenciL.InGame.GameObjects
             mvPosition = Marker.Position + vRadius;
 
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = mvPosition / stenciL.GameSettings.fWorldScale;
+            bodyDef.position = mvPosition / GameInstance.PhysicsRatio;
             bodyDef.type = BodyType.Static;
             bodyDef.angle = Marker.Angle;
             bodyDef.active = false;
@@ -68,7 +64,7 @@ namespace stenciL.InGame.GameObjects
             PolygonShape polygonShape = new PolygonShape();
 
             // The two 25.0f's are here to help collisions for the sides, making them a bit thiner
-            polygonShape.SetAsBox((mSpikesTex.Width / 2.0f - 25.0f) / stenciL.GameSettings.fWorldScale, (float)(mSpikesTex.Height / 2.0f) / 2.0f / stenciL.GameSettings.fWorldScale, new Vector2(0.0f, 0.0f), 0.0f);
+            polygonShape.SetAsBox((mSpikesTex.Width / 2.0f - 25.0f) / GameInstance.PhysicsRatio, (float)(mSpikesTex.Height / 2.0f) / 2.0f / GameInstance.PhysicsRatio, new Vector2(0.0f, 0.0f), 0.0f);
             fixtureDef.shape = polygonShape;
             fixtureDef.isSensor = true;
 

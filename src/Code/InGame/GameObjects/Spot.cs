@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Box2D.XNA;
 
-using stenciL.Collision;
-using stenciL.InGame.GameObjects.Vehicles;
 using VectorLevel;
 using VectorLevel.Entities;
 
@@ -42,14 +40,14 @@ namespace stenciL.InGame.GameObjects
             Vector2 vPosition = Marker.Position + new Vector2(mSpotTex.Width / 2.0f, mSpotTex.Height / 2.0f);
 
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = vPosition / stenciL.GameSettings.fWorldScale;
+            bodyDef.position = vPosition / GameInstance.PhysicsRatio;
             bodyDef.type = BodyType.Static;
 
             mBody = mGameInstance.Physics.CreateBody(bodyDef);
 
             FixtureDef fixtureDef = new FixtureDef();
             PolygonShape polygonShape = new PolygonShape();
-            polygonShape.SetAsBox(25.0f / stenciL.GameSettings.fWorldScale, 25.0f / stenciL.GameSettings.fWorldScale);
+            polygonShape.SetAsBox(25.0f / GameInstance.PhysicsRatio, 25.0f / GameInstance.PhysicsRatio);
             fixtureDef.shape = polygonShape;
             fixtureDef.isSensor = true;
 
@@ -131,7 +129,7 @@ namespace stenciL.InGame.GameObjects
             }
 
             mGameInstance.LevelRenderer.DrawSprite(
-            tex, mBody.Position * stenciL.GameSettings.fWorldScale, Color.White, 0.0f,
+            tex, mBody.Position * GameInstance.PhysicsRatio, Color.White, 0.0f,
             new Vector2(mSpotTex.Width / 2.0f, mSpotTex.Height / 2.0f), 1.0f);
         }
 

@@ -3,7 +3,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 
 using stenciL.InGame.GameObjects;
 

@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Media;
 
 using NuclearWinter.Animation;
 using NuclearWinter.GameFlow;
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 
 using stenciL.InGame;
 using stenciL.InGame.GameModes;

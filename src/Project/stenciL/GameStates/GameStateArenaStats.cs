@@ -8,13 +8,11 @@ using Microsoft.Xna.Framework.Input;
 using Box2D.XNA;
 
 using VectorLevel;
-using VectorShape;
 
 using VectorUI;
 
 using NuclearWinter.GameFlow;
 using NuclearWinter.Animation;
-using NuclearWinter.Resolution;
 
 using stenciL.InGame;
 using stenciL.InGame.GameModes;

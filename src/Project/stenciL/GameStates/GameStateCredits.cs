@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using NuclearWinter.GameFlow;
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 
 using stenciL.InGame;
 using stenciL.InGame.GameModes;

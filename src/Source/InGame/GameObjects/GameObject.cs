@@ -2,7 +2,6 @@ using System.Linq;
 
 using VectorLevel.Entities;
 
-using stenciL.InGame.GameObjects.Fluids;
 using stenciL.InGame.GameObjects;
 
 namespace stenciL.InGame.GameObjects

@@ -12,9 +12,6 @@ using VectorLevel;
 using VectorLevel.Entities;
 using NuclearWinter;
 using NuclearWinter.Animation;
-using NuclearWinter.Automation;
-using NuclearWinter.Sprites;
-using NuclearWinter.Widgets;
 using NuclearWinter.Input;
 using SpriteSheetRuntime;
 using Box2D.XNA;
@@ -948,10 +945,7 @@ namespace stenciL.InGame
         /// </summary>
         private void OnExiting(object sender, EventArgs _args)
         {
-            if (mPhysicsThread != null)
-            {
-                mPhysicsThread.Abort();
-            }
+            StopPhysicsThread();
         }
 
         /// <summary>
@@ -1207,8 +1201,10 @@ namespace stenciL.InGame
         private void PhysicsThreadProc(object _threadArgs)
         {
             // Physics start on not-main thread
+#if XBOX
             int[] physicsCores = { 4 };
             Thread.CurrentThread.SetProcessorAffinity(physicsCores);
+#endif
 
             float fElapsedTime = (float)_threadArgs;
             bool bIsDone = false;

@@ -7,14 +7,12 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using VectorUI;
 using NuclearWinter;
-using NuclearWinter.Assets;
 using NuclearWinter.Animation;
 using NuclearWinter.GameFlow;
 using stenciL.i18n;
 using stenciL.InGame;
 using stenciL.InGame.GameModes;
 using stenciL.InGame.GameObjects;
-using stenciL.Campaign;
 namespace stenciL.GameStates
 {
     public class GameStatePlayerSetup : GameState
@@ -384,7 +382,7 @@ namespace stenciL.GameStates
 							// not ready and not on team - back to main menu
 							if(_pi == mGame.PlayerInCharge && !mGame.GameStateMgr.IsSwitching)
 							{
-								if(mGame.IsInTournament && mGame.TournamentLevelSelectMode == Campaign.TournamentLevelSelectMode.AdventureStyle)
+								if(mGame.IsInTournament && mGame.TournamentLevelSelectMode == stenciL.LevelSelectMode.Random)
 								{
 									mMenu.Stack.Push(mGame.AbortTournamentMenu);
 								} else {

@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VectorLevel.Entities;
 using Box2D.XNA;
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 using stenciL.InGame.Particles;
 
 namespace stenciL.InGame.GameObjects
@@ -39,13 +39,13 @@ namespace stenciL.InGame.GameObjects
 
 			BodyDef frontBodyDef = new BodyDef();
 			frontBodyDef.type = BodyType.Static;
-			frontBodyDef.position = mvFrontPosition / PhysicalWorld.PhysUnit;
+			frontBodyDef.position = mvFrontPosition / GameInstance.PhysicsRatio;
 
 			mFrontBody = mGameInstance.Physics.CreateBody(frontBodyDef);
 
 			BodyDef backBodyDef = new BodyDef();
 			backBodyDef.type = BodyType.Static;
-			backBodyDef.position = mvBackPosition / PhysicalWorld.PhysUnit;
+			backBodyDef.position = mvBackPosition / GameInstance.PhysicsRatio;
 
 			mBackBody = mGameInstance.Physics.CreateBody(backBodyDef);
 
@@ -53,9 +53,9 @@ namespace stenciL.InGame.GameObjects
 			PolygonShape boxShape = new PolygonShape();
 
 			if (IsVertical)
-				boxShape.SetAsBox(mFrontCrusherBarTex.Width / 2f / PhysicalWorld.PhysUnit, mFrontCrusherBarTex.Height / 4f / PhysicalWorld.PhysUnit, new Vector2(0, 0), 0);
+				boxShape.SetAsBox(mFrontCrusherBarTex.Width / 2f / GameInstance.PhysicsRatio, mFrontCrusherBarTex.Height / 4f / GameInstance.PhysicsRatio, new Vector2(0, 0), 0);
 			else
-				boxShape.SetAsBox(mFrontCrusherBarTex.Width / 4f / PhysicalWorld.PhysUnit, mFrontCrusherBarTex.Height / 2f / PhysicalWorld.PhysUnit, new Vector2(0, 0), 0);
+				boxShape.SetAsBox(mFrontCrusherBarTex.Width / 4f / GameInstance.PhysicsRatio, mFrontCrusherBarTex.Height / 2f / GameInstance.PhysicsRatio, new Vector2(0, 0), 0);
 			
 			fixtureDef.shape = boxShape;
 			fixtureDef.isSensor = true;
@@ -82,16 +82,16 @@ namespace stenciL.InGame.GameObjects
 				mvBackPosition = vCenter - new Vector2(InternalMode.Width / 2f * 1.25f - mFrontCrusherBarTex.Width / 4f, 0);
 			}
 
-			mFrontBody.Position = mvFrontPosition / PhysicalWorld.PhysUnit;
-			mBackBody.Position = mvBackPosition / PhysicalWorld.PhysUnit;
+			mFrontBody.Position = mvFrontPosition / GameInstance.PhysicsRatio;
+			mBackBody.Position = mvBackPosition / GameInstance.PhysicsRatio;
 		}
 
 		public override void Update(float _fElapsedTime)
 		{
 			if (IsVertical)
 			{
-				mFrontBody.Position = new Vector2(mFrontBody.Position.X, mFrontBody.Position.Y + (IsUp ? -1 : 1) * 100 / PhysicalWorld.PhysUnit * _fElapsedTime);
-				mBackBody.Position = new Vector2(mBackBody.Position.X, mBackBody.Position.Y + (IsUp ? -1 : 1) * 100 / PhysicalWorld.PhysUnit * _fElapsedTime);
+				mFrontBody.Position = new Vector2(mFrontBody.Position.X, mFrontBody.Position.Y + (IsUp ? -1 : 1) * 100 / GameInstance.PhysicsRatio * _fElapsedTime);
+				mBackBody.Position = new Vector2(mBackBody.Position.X, mBackBody.Position.Y + (IsUp ? -1 : 1) * 100 / GameInstance.PhysicsRatio * _fElapsedTime);
 			}
 			else
 			{
@@ -99,8 +99,8 @@ namespace stenciL.InGame.GameObjects
 				mBackBody.Position = new Vector2(mBackBody.Position.X + 10f * _fElapsedTime, mBackBody.Position.Y);
 			}
 
-			mvFrontPosition = mFrontBody.Position * PhysicalWorld.PhysUnit;
-			mvBackPosition = mBackBody.Position * PhysicalWorld.PhysUnit;
+			mvFrontPosition = mFrontBody.Position * GameInstance.PhysicsRatio;
+			mvBackPosition = mBackBody.Position * GameInstance.PhysicsRatio;
 
 			if (mFrontBody.GetContactList() != null)
 			{

@@ -17,7 +17,7 @@ namespace stenciL.InGame.GameObjects
             Vector2 vPosition = Vector2.Transform(vCenter, Matrix.CreateRotationZ(Marker.Angle));
 
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = (Marker.Position + vPosition) / PhysicalWorld.PhysUnit;
+            bodyDef.position = (Marker.Position + vPosition) / GameInstance.PhysicsRatio;
             bodyDef.angle = Marker.Angle;
             bodyDef.type = BodyType.Dynamic;
             bodyDef.userData = this;
@@ -27,7 +27,7 @@ namespace stenciL.InGame.GameObjects
 
             FixtureDef fixtureDef = new FixtureDef();
             CircleShape circleShape = new CircleShape();
-            float fRadius = ((mRockTex.Width - 6) / 2f) / PhysicalWorld.PhysUnit;
+            float fRadius = ((mRockTex.Width - 6) / 2f) / GameInstance.PhysicsRatio;
             circleShape._radius = fRadius;
 
             fixtureDef.shape = circleShape;
@@ -49,7 +49,7 @@ namespace stenciL.InGame.GameObjects
 
         public Vector2 Position
         {
-            get { return mBody.Position * PhysicalWorld.PhysUnit; }
+            get { return mBody.Position * GameInstance.PhysicsRatio; }
         }
 
         #region Private Fields

@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using NuclearWinter;
 using NuclearWinter.GameFlow;
 using VectorLevel;
-using VectorLevel.Descriptors;
-using VectorLevel.Instances;
 using VectorLevel.Entities;
 using Box2D.XNA;
 

@@ -265,7 +265,7 @@ namespace stenciL.InGame.GameObjects
             BarSourceRect = SpriteSheet.SourceRectangle(SpriteSheet.GetIndex(lsSkinName + "Bar"));
             Rectangle lDamagePartRect = SpriteSheet.SourceRectangle(SpriteSheet.GetIndex(lsSkinName + "DamagePart"));
             mDamageEmitter = new Emitter(new LinearBehavior(sfExplodeParticleImpulse), mGameInstance, SpriteSheet.Texture, lDamagePartRect, siDamageParticleCount);
-            mChargeEmitter = new Emitter(new SuckerBehavior(1000), mGameInstance, SpriteSheet.Texture, lDamagePartRect, siShockWaveParticleCount);
+            mChargeEmitter = new Emitter(new SuckerBehavior(1000, false), mGameInstance, SpriteSheet.Texture, lDamagePartRect, siShockWaveParticleCount);
             
             // Create ShockWave Particle Emitter
             Rectangle lShockWavePartRect = SpriteSheet.SourceRectangle(SpriteSheet.GetIndex(lsSkinName + "WavePart"));

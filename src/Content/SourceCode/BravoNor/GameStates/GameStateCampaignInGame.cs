@@ -5,13 +5,11 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using NuclearWinter.Graphics;
 using NuclearWinter.GameFlow;
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 using stenciL.InGame;
 using System;
 using System.Collections.Generic;
-using VectorLevelDesc;
 using stenciL.InGame.GameObjects;
 
 namespace stenciL.GameStates
@@ -77,7 +75,7 @@ namespace stenciL.GameStates
       mlOptionsMenu.Add(mVibrationMenuEntry);
 
       mMenuFrameTex = mContent.Load<Texture2D>("Sprites/PauseMenu/PauseMenuFrame");
-      mMenu = new Menu(mGame);
+      mMenu = new Menu(mGame, null);
 
 
       {

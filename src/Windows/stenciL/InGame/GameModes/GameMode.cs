@@ -168,7 +168,7 @@ namespace stenciL.InGame.GameModes
 				if (player.Vehicle.UnspawnTime < mGameInstance.TotalElapsedTime - RespawnTime)
 				{
 					if (
-						(spawnPoint.SpawnPointType == SpawnPointType.All) ||
+						(spawnPoint.SpawnPointType == SpawnPointType.Any) ||
 						(spawnPoint.SpawnPointType == SpawnPointType.Team1 && player.PlayerTeam == 0) ||
 						(spawnPoint.SpawnPointType == SpawnPointType.Team2 && player.PlayerTeam == 1) ||
 						(spawnPoint.SpawnPointType == SpawnPointType.WinningTeam && Teams[player.PlayerTeam].Score == iWinningTeamScore) ||

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using NuclearWinter;
-using NuclearWinter.Resolution;
 using Microsoft.Xna.Framework.GamerServices;
 using System.IO;
 using System.Globalization;

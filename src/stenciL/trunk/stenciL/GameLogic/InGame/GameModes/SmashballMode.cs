@@ -6,7 +6,7 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using NuclearWinter.Resolution;
+using static NuclearWinter.Resolution;
 
 using stenciL.InGame.GameObjects;
 

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework.Input;
+using NuclearWinter.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace stenciL.Tests
+{
+    // Starts the game as Program does, in a save folder of its own, and plays it with the keyboard standing in for pad one.
+    public sealed class GameDriver : IDisposable
+    {
+        public readonly stenciL Game;
+        public readonly string SaveFolder;
+        Keys[] maHeldKeys = new Keys[0];
+
+        public GameDriver(string _saveFolder = null)
+        {
+            SaveFolder = _saveFolder ?? Directory.CreateTempSubdirectory("stenciL-tests").FullName;
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
+            GamePadManager.KeyboardReader = () => new KeyboardState(maHeldKeys);
+            Game = new stenciL();
+            Game.RunOneFrame();
+        }
+
+        public void Frames(int _iCount)
+        {
+            for (int i = 0; i < _iCount; i++)
+                Game.RunOneFrame();
+        }
+
+        public void Hold(params Keys[] _keys)
+        {
+            maHeldKeys = _keys;
+        }
+
+        // one press and release of a key, as a player taps it
+        public void Press(Keys _key, int _iFramesAfter = 2)
+        {
+            Hold(_key);
+            Frames(2);
+            Hold();
+            Frames(_iFramesAfter);
+        }
+
+        public bool Until(Func<bool> _condition, int _iMaxFrames = 600)
+        {
+            for (int i = 0; i < _iMaxFrames; i++)
+            {
+                if (_condition())
+                    return true;
+                Game.RunOneFrame();
+            }
+            return _condition();
+        }
+
+        public void WaitFor(NuclearWinter.GameFlow.GameState _state, int _iMaxFrames = 600)
+        {
+            Assert.True(Until(() => Game.GameStateMgr.CurrentState == _state && !Game.GameStateMgr.IsSwitching, _iMaxFrames),
+                "screen not reached: " + _state.GetType().Name + ", on " + Game.GameStateMgr.CurrentState?.GetType().Name);
+        }
+
+        // intro, then the main menu, where pad one takes control with A
+        public void ToMainMenu()
+        {
+            WaitFor(Game.MainMenu);
+            Press(Keys.Enter);
+            Assert.True(Until(() => Game.PlayerInCharge.HasValue, 60));
+            Frames(10);
+        }
+
+        public void Dispose()
+        {
+            GamePadManager.KeyboardReader = Keyboard.GetState;
+            Game.Dispose();
+        }
+    }
+}
