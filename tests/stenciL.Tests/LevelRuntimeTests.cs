@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using stenciL.InGame;
+using stenciL.InGame.GameModes;
+using stenciL.InGame.GameObjects;
+using Xunit;
+
+namespace stenciL.Tests
+{
+    // Levels as GameInstance loads and plays them: created, set up and started the way the in-game states do it,
+    // for pad one alone (as the campaign does), stepped with the game's pad input.
+    public class LevelRuntimeTests
+    {
+        // Issue 5: the level's markers become its spawn points, spots, ball spawners, checkpoints and stars, its Level paths
+        // solid blocks, and SetupGameMode picks the mode from what the level holds.
+        [Theory]
+        [InlineData("Spot/01", typeof(SpotArenaMode), 4, 3, 0, 0, 0)]
+        [InlineData("Smashball/01", typeof(SmashballMode), 6, 0, 1, 0, 0)]
+        [InlineData("Campaign/01", typeof(RaceMode), 0, 0, 0, 2, 1)]
+        [InlineData("Deathmatch/01", typeof(DeathmatchMode), 4, 0, 0, 0, 0)]
+        public void LevelYieldsWhatItsMarkersNameAndPicksItsMode(string _strLevel, Type _modeType, int _iSpawnPoints, int _iSpots,
+            int _iBallSpawners, int _iCheckPoints, int _iStars)
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                GameInstance instance = new GameInstance(driver.Game, _strLevel, new Dictionary<int, int> { { 0, 0 } }, false);
+                try
+                {
+                    instance.SetupGameMode(null, null);
+
+                    Assert.IsType(_modeType, instance.GameMode);
+                    Assert.Equal(_iSpawnPoints, instance.SpawnPoints.Count);
+                    Assert.Equal(_iSpots, instance.Spots.Count);
+                    Assert.Equal(_iBallSpawners, instance.BallSpawners.Count);
+                    Assert.Equal(_iCheckPoints, instance.CheckPoints.Count);
+                    Assert.Equal(_iStars, instance.TotalStarPickUps);
+                    Assert.Equal(_iCheckPoints > 0, instance.ActiveCheckPoint != null);
+
+                    // the floor path of the Level layer is a solid block: a ray cast down the map stops on its top (y = 900)
+                    float fHitY = float.NaN;
+                    instance.Physics.RayCast((_fixture, _vPoint, _vNormal, _fFraction) =>
+                    {
+                        fHitY = _vPoint.Y * GameInstance.PhysicsRatio;
+                        return 0f;
+                    }, new Vector2(1000f, 100f) / GameInstance.PhysicsRatio, new Vector2(1000f, 1070f) / GameInstance.PhysicsRatio);
+                    Assert.Equal(900f, fHitY, 0.5f);
+                }
+                finally
+                {
+                    instance.Stop();
+                }
+            }
+        }
+
+        // Issue 4: the vehicle spawned by the arena mode falls on the floor, stays on it, and drives right while Right is held.
+        [Fact]
+        public void VehicleDroppedOnTheFloorComesToRestAndDrivesRight()
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                GameInstance instance = StartLevel(driver, "Deathmatch/01");
+                try
+                {
+                    Vehicle vehicle = instance.Players[0].Vehicle;
+                    Assert.True(Step(driver, instance, () => vehicle.IsSpawned, 60), "vehicle not spawned");
+
+                    Step(driver, instance, null, 120);
+                    float fRestY = vehicle.Position.Y;
+                    Step(driver, instance, null, 30);
+                    Assert.InRange(fRestY, 875f, 885f); // the wheels' centres, 20 px above the floor at y = 900
+                    Assert.InRange(vehicle.Position.Y, fRestY - 1f, fRestY + 1f);
+
+                    float fStartX = vehicle.Position.X;
+                    driver.Hold(Keys.Right);
+                    Step(driver, instance, null, 20);
+                    Assert.True(vehicle.Position.X > fStartX + 100f, "moved from " + fStartX + " to " + vehicle.Position.X);
+                    Assert.InRange(vehicle.Position.Y, 870f, 890f);
+                    Assert.True(vehicle.IsAlive);
+                }
+                finally
+                {
+                    instance.Stop();
+                }
+            }
+        }
+
+        // Issue 4: driving right from the start checkpoint into the level's hazard kills the vehicle there:
+        // the row of four mines (30 damage each) on Campaign/01, the spikes on Campaign/05.
+        [Theory]
+        [InlineData("Campaign/01", 1260f, 1440f)]
+        [InlineData("Campaign/05", 1500f, 1630f)]
+        public void DrivingIntoAHazardKillsTheVehicle(string _strLevel, float _fHazardLeft, float _fHazardRight)
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                GameInstance instance = StartLevel(driver, _strLevel);
+                try
+                {
+                    Vehicle vehicle = instance.Players[0].Vehicle;
+                    Assert.True(Step(driver, instance, () => vehicle.IsSpawned, 60), "vehicle not spawned");
+                    Step(driver, instance, null, 60);
+
+                    driver.Hold(Keys.Right);
+                    Step(driver, instance, () => !vehicle.IsAlive || vehicle.Position.X > _fHazardRight + 300f, 900);
+
+                    Assert.False(vehicle.IsAlive, "alive at x = " + vehicle.Position.X + ", health " + vehicle.Health);
+                    Assert.InRange(vehicle.Position.X, _fHazardLeft - 60f, _fHazardRight + 60f);
+                    Assert.Equal(ExplodeReason.Damaged, vehicle.VehicleLastExplodeReason);
+                    Assert.Equal(1, instance.MatchGamerStats.MatchGamerStatsData[0].Deaths);
+                }
+                finally
+                {
+                    instance.Stop();
+                }
+            }
+        }
+
+        // as GameStateCampaignInGame: one player, pad one, the mode from the level, then Start
+        private static GameInstance StartLevel(GameDriver _driver, string _strLevel)
+        {
+            GameInstance instance = new GameInstance(_driver.Game, _strLevel, new Dictionary<int, int> { { 0, 0 } }, false);
+            instance.SetupGameMode(null, null);
+            instance.Start();
+            return instance;
+        }
+
+        // one 60 Hz step: pad input read, then the instance updated (the in-game states' order); until the condition or the count
+        private static bool Step(GameDriver _driver, GameInstance _instance, Func<bool> _condition, int _iFrames)
+        {
+            GameTime time = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1d / 60d));
+            for (int i = 0; i < _iFrames; i++)
+            {
+                if (_condition != null && _condition())
+                {
+                    return true;
+                }
+                _driver.Game.GamePadMgr.Update(time);
+                _instance.Update(time);
+            }
+            return _condition != null && _condition();
+        }
+    }
+}
