@@ -67,7 +67,7 @@ namespace stenciL.GameStates
 			mfFadeOutProgress = 0;
 
 			// Background instance
-			mGameInstance = new InGame.GameInstance(mGame, LevelPack.LevelPackName + "/AchievementsPlayground", true);
+			mGameInstance = new InGame.GameInstance(mGame, "AchievementsPlayground", true);
 			mGameInstance.GameMode = new InGame.GameModes.PlaygroundMode(mGameInstance);
 			mGameInstance.DisplayFullHUD = false;
 			foreach (InGame.Player tPlayer in mGameInstance.Players.Values) {
