@@ -186,14 +186,14 @@ namespace stenciL.Tests
                 saved.Attempts = 2; saved.Time = 30f; saved.StarsPickedUpCount = 0; saved.TotalStarPickUps = 2;
 
                 // worse attempts, better time, more stars: the best of each is kept, no level is locked again
-                Finish(driver, 1, Record(5, 20f, 2, false));
+                Finish(driver, 1, new GamerStatsData("") { Attempts = 5, Time = 20f, StarsPickedUpCount = 2, TotalStarPickUps = 2 });
                 Assert.Equal(2, saved.Attempts);
                 Assert.Equal(20f, saved.Time);
                 Assert.Equal(2, saved.StarsPickedUpCount);
                 Assert.Equal(5, game.SaveDataHandler.LastUnlockedLevel);
 
                 // a cheated run counts no stars
-                GamerStatsData cheated = Record(0, 10f, 2, true);
+                GamerStatsData cheated = new GamerStatsData("") { Attempts = 0, Time = 10f, StarsPickedUpCount = 2, TotalStarPickUps = 2, HasCheated = true };
                 Finish(driver, 1, cheated);
                 Assert.Equal(0, cheated.StarsPickedUpCount);
                 Assert.Equal(0, saved.Attempts);
@@ -201,7 +201,7 @@ namespace stenciL.Tests
                 Assert.True(saved.HasCheated);
 
                 // a clean run replaces a cheated record, even when worse
-                Finish(driver, 1, Record(3, 50f, 1, false));
+                Finish(driver, 1, new GamerStatsData("") { Attempts = 3, Time = 50f, StarsPickedUpCount = 1, TotalStarPickUps = 2 });
                 Assert.Equal(3, saved.Attempts);
                 Assert.Equal(50f, saved.Time);
                 Assert.Equal(1, saved.StarsPickedUpCount);
@@ -212,17 +212,6 @@ namespace stenciL.Tests
                 Assert.Equal(3, readBack.LevelStats[1].Attempts);
                 Assert.Equal(50f, readBack.LevelStats[1].Time);
             }
-        }
-
-        static GamerStatsData Record(int _iAttempts, float _fTime, int _iStars, bool _bCheated)
-        {
-            GamerStatsData data = new GamerStatsData("");
-            data.Attempts = _iAttempts;
-            data.Time = _fTime;
-            data.StarsPickedUpCount = _iStars;
-            data.TotalStarPickUps = 2;
-            data.HasCheated = _bCheated;
-            return data;
         }
 
         // the level select as it starts after a finished level (no input leads there but playing the level to its end)
