@@ -449,6 +449,8 @@ namespace stenciL
 					GameModeSelect.GameModeIndex = Random.Next(LevelPacks.Count);
 					ArenaSelect.LevelPack = LevelPacks[GameModeSelect.GameModeIndex];
 					ArenaInGame.LevelName = ArenaSelect.LevelPack.Levels[Random.Next(ArenaSelect.LevelPack.Levels.Count)].Filepath;
+					ArenaSelect.GameModeRulesDef = null;
+					ArenaSelect.GameModeRules = null;
 					GameStateMgr.SwitchState(PlayerSetup);
 					break;
 
@@ -480,7 +482,8 @@ namespace stenciL
 							if (iTeam != winningTeam)
 								loosingSkierIndices.Add((PlayerIndex)iPlayer);
 						}
-						PlayerInCharge = loosingSkierIndices[Random.Next(loosingSkierIndices.Count)];
+						if (loosingSkierIndices.Count > 0)
+							PlayerInCharge = loosingSkierIndices[Random.Next(loosingSkierIndices.Count)];
 					}
 					GameStateMgr.SwitchState(GameModeSelect);
 					break;
