@@ -273,7 +273,7 @@ namespace stenciL.GameStates
 					if(mMenu.Stack.Count > 0)
 					{
 						if(
-							mGame.GamePadMgr.WasButtonJustPressed(Buttons.Back, null, out lActivatingPlayer) ||
+							mGame.GamePadMgr.WasButtonJustPressed(Buttons.A, null, out lActivatingPlayer) ||
 							mGame.GamePadMgr.WasButtonJustPressed(Buttons.Start, null, out lActivatingPlayer)
 						  )
 						{
@@ -284,7 +284,7 @@ namespace stenciL.GameStates
 						}
 						else if(
 							mGame.GamePadMgr.WasButtonJustPressed(Buttons.B, null, out lActivatingPlayer) ||
-							mGame.GamePadMgr.WasButtonJustPressed(Buttons.A, null, out lActivatingPlayer)
+							mGame.GamePadMgr.WasButtonJustPressed(Buttons.Back, null, out lActivatingPlayer)
 						)
 						{
 							if(mMenu.Stack.Count > 1 || !mbActiveGamePadDisconnected)
