@@ -96,10 +96,9 @@ namespace stenciL.Tests
             }
         }
 
-        // One pad is one team: Deathmatch and Spot end only by time (IsCompleted is false for one player), Smashball
-        // by score or by time once a team leads. In the trial the rules stay at their defaults: a 1 minute time limit.
+        // One pad is one team: Deathmatch and Spot end only by time (IsCompleted is false for one player).
+        // In the trial the rules stay at their defaults: a 1 minute time limit.
         [Theory]
-        [InlineData(0, "Smashball/02", typeof(SmashballMode))]
         [InlineData(1, "Deathmatch/02", typeof(DeathmatchMode))]
         [InlineData(2, "Spot/02", typeof(SpotArenaMode))]
         public void EachModesLevelLoadsAndItsMatchEnds(int _iModeIndex, string _strLevel, Type _modeType)

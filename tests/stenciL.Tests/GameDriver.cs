@@ -35,13 +35,19 @@ namespace stenciL.Tests
             maHeldKeys = _keys;
         }
 
-        // one press and release of a key, as a player taps it
+        // one press and release of a key, as a player taps it: held for one frame, since held keys repeat on some screens
         public void Press(Keys _key, int _iFramesAfter = 2)
         {
             Hold(_key);
-            Frames(2);
+            Frames(1);
             Hold();
             Frames(_iFramesAfter);
+        }
+
+        // what a screen keeps in a private field that no public member carries (read only)
+        public static T Private<T>(object _obj, string _strField)
+        {
+            return (T)_obj.GetType().GetField(_strField, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_obj);
         }
 
         public bool Until(Func<bool> _condition, int _iMaxFrames = 600)

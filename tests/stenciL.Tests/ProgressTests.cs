@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using stenciL.GameStates;
@@ -11,12 +10,6 @@ namespace stenciL.Tests
     // Achievements, Hall of Fame and the progress saved by BravoNorSaveHandler
     public class ProgressTests
     {
-        // what a screen draws, kept in a private field that no public member carries
-        static T Private<T>(object _obj, string _strField)
-        {
-            return (T)_obj.GetType().GetField(_strField, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_obj);
-        }
-
         static string GuestName(int _iPad)
         {
             return Strings.GuestPlayerName + _iPad;
@@ -47,10 +40,10 @@ namespace stenciL.Tests
                     driver.WaitFor(game.ArenaInGame);
 
                     // a Smashball match played alone earns BoyAndBall: a popup with its name and description
-                    List<AchievementPopup> popups = Private<List<AchievementPopup>>(game, "mlAchievementPopups");
+                    List<AchievementPopup> popups = GameDriver.Private<List<AchievementPopup>>(game, "mlAchievementPopups");
                     Assert.Single(popups);
-                    Assert.Equal(AchievementStrings.BoyAndBallName, Private<string>(popups[0], "mstrAchievementName"));
-                    Assert.Equal(AchievementStrings.BoyAndBallDescription, string.Join(" ", Private<List<string>>(popups[0], "mlstrAchievementDescription")));
+                    Assert.Equal(AchievementStrings.BoyAndBallName, GameDriver.Private<string>(popups[0], "mstrAchievementName"));
+                    Assert.Equal(AchievementStrings.BoyAndBallDescription, string.Join(" ", GameDriver.Private<List<string>>(popups[0], "mlstrAchievementDescription")));
 
                     // pause, Exit: the match stats screen saves the progress, read back by a new save handler
                     driver.Press(Keys.Space, 10);
@@ -76,7 +69,7 @@ namespace stenciL.Tests
                     driver.WaitFor(game.Achievements);
 
                     // the list: one category per group, BoyAndBall unlocked in Smashball's
-                    List<AchievementCategoryInfo> categories = Private<List<AchievementCategoryInfo>>(game.Achievements, "AchievementInfo");
+                    List<AchievementCategoryInfo> categories = GameDriver.Private<List<AchievementCategoryInfo>>(game.Achievements, "AchievementInfo");
                     Assert.Equal(Achievements.AchievementList.Count, categories.Count);
                     AchievementCategoryInfo smashball = categories[0];
                     Assert.Equal("Smashball", smashball.CategoryName);
@@ -122,7 +115,7 @@ namespace stenciL.Tests
                     Assert.False(game.ArenaStats.DisplayLastMatchStats);
 
                     // pad one's panel: its lifetime stats, general then per mode; no stats for a guest who never played
-                    List<List<KeyValuePair<string, string>>>[] panels = Private<List<List<KeyValuePair<string, string>>>[]>(game.ArenaStats, "maPlayerStatPanels");
+                    List<List<KeyValuePair<string, string>>>[] panels = GameDriver.Private<List<List<KeyValuePair<string, string>>>[]>(game.ArenaStats, "maPlayerStatPanels");
                     Assert.Contains(new KeyValuePair<string, string>(Strings.StatVictories, "3"), panels[0][0]);
                     Assert.Contains(new KeyValuePair<string, string>(Strings.StatDeaths, "7"), panels[0][0]);
                     Assert.Equal(4, panels[0].Count);

@@ -26,13 +26,7 @@ namespace stenciL.Tests
             _driver.Press(Keys.Left);
             _driver.Press(Keys.Down);
             for (int i = 0; i < _iLevelSelectMode; i++)
-            {
-                // a one-frame tap: these values step again while held
-                _driver.Hold(Keys.Right);
-                _driver.Frames(1);
-                _driver.Hold();
-                _driver.Frames(2);
-            }
+                _driver.Press(Keys.Right);
             _driver.Press(Keys.Enter);
         }
 
