@@ -1,4 +1,4 @@
-using System.Reflection;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using stenciL.InGame;
 using stenciL.InGame.GameModes;
@@ -11,21 +11,12 @@ namespace stenciL.Tests
         // the GameInstance a screen plays in (read only: the screens keep it private)
         static GameInstance InstanceOf(object _state)
         {
-            return (GameInstance)_state.GetType().GetField("mGameInstance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_state);
+            return GameDriver.Private<GameInstance>(_state, "mGameInstance");
         }
 
         static Player PlayerOne(stenciL _game)
         {
             return InstanceOf(_game.CampaignInGame).Players[0];
-        }
-
-        // a one-frame tap, for the keys the level select repeats while held
-        static void Tap(GameDriver _driver, Keys _key)
-        {
-            _driver.Hold(_key);
-            _driver.Frames(1);
-            _driver.Hold();
-            _driver.Frames(2);
         }
 
         // Play > Campaign
@@ -39,24 +30,29 @@ namespace stenciL.Tests
             _driver.WaitFor(_driver.Game.CampaignLevelSelect);
         }
 
-        // from the checkpoint: full speed, a jump over the mines, on to the level end; again after each death
-        static int JumpTheMinesToTheEnd(GameDriver _driver)
+        // from the checkpoint: full speed, a jump before each hazard, on to the level end; again after each death
+        static int JumpTheHazardsToTheEnd(GameDriver _driver, params float[] _afJumpAt)
         {
             stenciL game = _driver.Game;
-            for (int iDeaths = 0; iDeaths < 3; iDeaths++)
+            for (int iDeaths = 0; iDeaths < 4; iDeaths++)
             {
                 Assert.True(_driver.Until(() => !game.GameStateMgr.IsSwitching && PlayerOne(game).Vehicle.IsAlive, 300));
+                foreach (float fJumpAt in _afJumpAt)
+                {
+                    if (PlayerOne(game).Vehicle.Position.X > fJumpAt)
+                        continue;
+                    _driver.Hold(Keys.Right);
+                    _driver.Until(() => PlayerOne(game).Vehicle.Position.X > fJumpAt || game.GameStateMgr.IsSwitching, 600);
+                    _driver.Hold(Keys.Right, Keys.Enter);
+                    _driver.Frames(1);
+                }
                 _driver.Hold(Keys.Right);
-                Assert.True(_driver.Until(() => PlayerOne(game).Vehicle.Position.X > 1000f, 300));
-                _driver.Hold(Keys.Right, Keys.Enter);
-                _driver.Frames(1);
-                _driver.Hold(Keys.Right);
-                Assert.True(_driver.Until(() => game.GameStateMgr.IsSwitching, 300), "neither the level end nor a death");
+                Assert.True(_driver.Until(() => game.GameStateMgr.IsSwitching, 600), "neither the level end nor a death");
                 _driver.Hold();
-                if (game.GameStateMgr.NextState == game.CampaignLevelSelect)
+                if (game.GameStateMgr.NextState != game.CampaignInGame)
                     return iDeaths;
             }
-            Assert.Fail("the mines were never jumped");
+            Assert.Fail("the hazards were never jumped");
             return -1;
         }
 
@@ -85,7 +81,7 @@ namespace stenciL.Tests
                 Assert.InRange(PlayerOne(game).Vehicle.Position.X, 750f, 1050f);
                 Assert.Equal(1, game.CampaignInGame.LevelGamerStats.StarsPickedUpCount);
 
-                int iMoreDeaths = JumpTheMinesToTheEnd(driver);
+                int iMoreDeaths = JumpTheHazardsToTheEnd(driver, 1000f);
                 driver.WaitFor(game.CampaignLevelSelect);
 
                 GamerStatsData record = game.SaveDataHandler.LevelStats[0];
@@ -112,7 +108,7 @@ namespace stenciL.Tests
             {
                 stenciL game = driver.Game;
                 ToLevelSelect(driver);
-                Tap(driver, Keys.Q);                // LB
+                driver.Press(Keys.Q);                // LB
                 int iSkin = game.PlayerSkinIndices[0];
                 Assert.NotEqual(0, iSkin);
                 driver.Press(Keys.Enter);
@@ -166,7 +162,7 @@ namespace stenciL.Tests
                 Assert.Same(game.CampaignLevelSelect, game.GameStateMgr.CurrentState);
                 Assert.False(game.GameStateMgr.IsSwitching);
 
-                Tap(driver, Keys.Left);
+                driver.Press(Keys.Left);
                 Assert.Equal(2, game.CampaignLevelSelect.LevelIndex);
                 driver.Press(Keys.Enter);
                 driver.WaitFor(game.CampaignInGame);
@@ -174,6 +170,40 @@ namespace stenciL.Tests
         }
 
         // GameStateCampaignLevelSelect merges the record RaceMode leaves into the saved one when a level is finished
+        [Fact]
+        public void FinishingLevel10ShowsTheCreditsThenTheLevelSelect()
+        {
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                using (GameDriver driver = new GameDriver())
+                {
+                    stenciL game = driver.Game;
+                    driver.ToMainMenu();
+                    game.SaveDataHandler.LastUnlockedLevel = 9;   // progress of earlier play
+                    driver.Press(Keys.Enter, 10);
+                    driver.Press(Keys.Down);
+                    driver.Press(Keys.Down);
+                    driver.Press(Keys.Enter);
+                    driver.WaitFor(game.CampaignLevelSelect);
+                    Assert.Equal(9, game.CampaignLevelSelect.LevelIndex);
+                    driver.Press(Keys.Enter);
+                    driver.WaitFor(game.CampaignInGame);
+
+                    JumpTheHazardsToTheEnd(driver, 2420f, 3780f, 5120f);
+                    driver.WaitFor(game.Credits);
+                    Assert.Same(game.CampaignLevelSelect, game.Credits.NextGameState);
+                    driver.Press(Keys.Space);
+                    driver.WaitFor(game.CampaignLevelSelect);
+                    Assert.NotEmpty(RaceMode.CreateStatsList(game.SaveDataHandler.LevelStats[9]));
+                }
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+        }
+
         [Fact]
         public void FinishedLevelRecordMergesIntoTheSavedRecord()
         {
