@@ -30,11 +30,12 @@ namespace stenciL.Tests
             _driver.WaitFor(_driver.Game.CampaignLevelSelect);
         }
 
-        // from the checkpoint: full speed, a jump before each hazard, on to the level end; again after each death
+        // from the checkpoint: full speed, jump held over the 300 px before each hazard (the vehicle jumps as soon as
+        // its wheels touch), on to the level end; again after each death
         static int JumpTheHazardsToTheEnd(GameDriver _driver, params float[] _afJumpAt)
         {
             stenciL game = _driver.Game;
-            for (int iDeaths = 0; iDeaths < 4; iDeaths++)
+            for (int iDeaths = 0; iDeaths < 6; iDeaths++)
             {
                 Assert.True(_driver.Until(() => !game.GameStateMgr.IsSwitching && PlayerOne(game).Vehicle.IsAlive, 300));
                 foreach (float fJumpAt in _afJumpAt)
@@ -44,7 +45,7 @@ namespace stenciL.Tests
                     _driver.Hold(Keys.Right);
                     _driver.Until(() => PlayerOne(game).Vehicle.Position.X > fJumpAt || game.GameStateMgr.IsSwitching, 600);
                     _driver.Hold(Keys.Right, Keys.Enter);
-                    _driver.Frames(1);
+                    _driver.Until(() => PlayerOne(game).Vehicle.Position.X > fJumpAt + 300f || game.GameStateMgr.IsSwitching, 600);
                 }
                 _driver.Hold(Keys.Right);
                 Assert.True(_driver.Until(() => game.GameStateMgr.IsSwitching, 600), "neither the level end nor a death");
@@ -190,7 +191,7 @@ namespace stenciL.Tests
                     driver.Press(Keys.Enter);
                     driver.WaitFor(game.CampaignInGame);
 
-                    JumpTheHazardsToTheEnd(driver, 2420f, 3780f, 5120f);
+                    JumpTheHazardsToTheEnd(driver, 2300f, 3650f, 5000f);
                     driver.WaitFor(game.Credits);
                     Assert.Same(game.CampaignLevelSelect, game.Credits.NextGameState);
                     driver.Press(Keys.Space);
