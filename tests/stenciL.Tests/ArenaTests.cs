@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using stenciL.InGame.GameModes;
 using Xunit;
@@ -61,38 +60,30 @@ namespace stenciL.Tests
         [Fact]
         public void SmashballMatchFromTheMainMenuEndsOnAShockWaveGoalAndSavesTheLifetimeStats()
         {
-            Guide.SimulateTrialMode = false;
-            try
+            using (GameDriver driver = new GameDriver(_bTrial: false))
             {
-                using (GameDriver driver = new GameDriver())
-                {
-                    stenciL game = driver.Game;
-                    ToArenaInGame(driver, 0, 0, Keys.Left, Keys.Left, Keys.Left); // score limit 10 -> 1
-                    Assert.Equal("Smashball/01", game.ArenaInGame.LevelName);
-                    SmashballMode mode = Assert.IsType<SmashballMode>(game.ArenaInGame.GameMode);
+                stenciL game = driver.Game;
+                ToArenaInGame(driver, 0, 0, Keys.Left, Keys.Left, Keys.Left); // score limit 10 -> 1
+                Assert.Equal("Smashball/01", game.ArenaInGame.LevelName);
+                SmashballMode mode = Assert.IsType<SmashballMode>(game.ArenaInGame.GameMode);
 
-                    // the ball, pushed by the shock wave, leaves the map on the right: team 1 (pad one) scores and wins
-                    Assert.True(Play(driver, () => game.GameStateMgr.CurrentState != game.ArenaInGame, 40), "the match did not end");
-                    driver.WaitFor(game.ArenaStats);
-                    Assert.True(game.ArenaStats.DisplayLastMatchStats);
-                    Assert.Equal(new[] { 1, 0 }, mode.Teams.Select(_team => _team.Score));
-                    Assert.Equal(0, mode.GetWinningTeam().TeamIndex);
-                    GamerStatsData matchStats = game.ArenaInGame.MatchGamerStats.MatchGamerStatsData[0];
-                    Assert.Equal(1, matchStats.Goals);
-                    Assert.Equal(1, matchStats.Victories);
+                // the ball, pushed by the shock wave, leaves the map on the right: team 1 (pad one) scores and wins
+                Assert.True(Play(driver, () => game.GameStateMgr.CurrentState != game.ArenaInGame, 40), "the match did not end");
+                driver.WaitFor(game.ArenaStats);
+                Assert.True(game.ArenaStats.DisplayLastMatchStats);
+                Assert.Equal(new[] { 1, 0 }, mode.Teams.Select(_team => _team.Score));
+                Assert.Equal(0, mode.GetWinningTeam().TeamIndex);
+                GamerStatsData matchStats = game.ArenaInGame.MatchGamerStats.MatchGamerStatsData[0];
+                Assert.Equal(1, matchStats.Goals);
+                Assert.Equal(1, matchStats.Victories);
 
-                    GamerStatsData saved = SavedLifetimeStats(game);
-                    Assert.Equal(1, saved.Goals);
-                    Assert.Equal(1, saved.Victories);
+                GamerStatsData saved = SavedLifetimeStats(game);
+                Assert.Equal(1, saved.Goals);
+                Assert.Equal(1, saved.Victories);
 
-                    // A leaves the winner screen for the level choice
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.ArenaSelect);
-                }
-            }
-            finally
-            {
-                Guide.SimulateTrialMode = true;
+                // A leaves the winner screen for the level choice
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.ArenaSelect);
             }
         }
 

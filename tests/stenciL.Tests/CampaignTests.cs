@@ -1,4 +1,3 @@
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using stenciL.InGame;
 using stenciL.InGame.GameModes;
@@ -174,34 +173,26 @@ namespace stenciL.Tests
         [Fact]
         public void FinishingLevel10ShowsTheCreditsThenTheLevelSelect()
         {
-            Guide.SimulateTrialMode = false;
-            try
+            using (GameDriver driver = new GameDriver(_bTrial: false))
             {
-                using (GameDriver driver = new GameDriver())
-                {
-                    stenciL game = driver.Game;
-                    driver.ToMainMenu();
-                    game.SaveDataHandler.LastUnlockedLevel = 9;   // progress of earlier play
-                    driver.Press(Keys.Enter, 10);
-                    driver.Press(Keys.Down);
-                    driver.Press(Keys.Down);
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.CampaignLevelSelect);
-                    Assert.Equal(9, game.CampaignLevelSelect.LevelIndex);
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.CampaignInGame);
+                stenciL game = driver.Game;
+                driver.ToMainMenu();
+                game.SaveDataHandler.LastUnlockedLevel = 9;   // progress of earlier play
+                driver.Press(Keys.Enter, 10);
+                driver.Press(Keys.Down);
+                driver.Press(Keys.Down);
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.CampaignLevelSelect);
+                Assert.Equal(9, game.CampaignLevelSelect.LevelIndex);
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.CampaignInGame);
 
-                    JumpTheHazardsToTheEnd(driver, 2300f, 3650f, 5000f);
-                    driver.WaitFor(game.Credits);
-                    Assert.Same(game.CampaignLevelSelect, game.Credits.NextGameState);
-                    driver.Press(Keys.Space);
-                    driver.WaitFor(game.CampaignLevelSelect);
-                    Assert.NotEmpty(RaceMode.CreateStatsList(game.SaveDataHandler.LevelStats[9]));
-                }
-            }
-            finally
-            {
-                Guide.SimulateTrialMode = true;
+                JumpTheHazardsToTheEnd(driver, 2300f, 3650f, 5000f);
+                driver.WaitFor(game.Credits);
+                Assert.Same(game.CampaignLevelSelect, game.Credits.NextGameState);
+                driver.Press(Keys.Space);
+                driver.WaitFor(game.CampaignLevelSelect);
+                Assert.NotEmpty(RaceMode.CreateStatsList(game.SaveDataHandler.LevelStats[9]));
             }
         }
 

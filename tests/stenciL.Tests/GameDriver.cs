@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using NuclearWinter.Input;
 using Xunit;
@@ -15,8 +16,10 @@ namespace stenciL.Tests
         public readonly string SaveFolder;
         Keys[] maHeldKeys = new Keys[0];
 
-        public GameDriver(string _saveFolder = null)
+        // _bTrial false: the test's own call lifts the trial, as XNA's Guide.SimulateTrialMode did, until Dispose
+        public GameDriver(string _saveFolder = null, bool _bTrial = true)
         {
+            Guide.SimulateTrialMode = _bTrial;
             SaveFolder = _saveFolder ?? Directory.CreateTempSubdirectory("stenciL-tests").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
             GamePadManager.KeyboardReader = () => new KeyboardState(maHeldKeys);
@@ -80,6 +83,7 @@ namespace stenciL.Tests
         {
             GamePadManager.KeyboardReader = Keyboard.GetState;
             Game.Dispose();
+            Guide.SimulateTrialMode = true;
         }
     }
 }

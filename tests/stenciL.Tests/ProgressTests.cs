@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using stenciL.GameStates;
 using stenciL.i18n;
@@ -18,118 +17,102 @@ namespace stenciL.Tests
         [Fact]
         public void AchievementEarnedInPlayPopsUpIsSavedAndListedOnTheAchievementsScreen()
         {
-            Guide.SimulateTrialMode = false;
-            try
+            using (GameDriver driver = new GameDriver(_bTrial: false))
             {
-                using (GameDriver driver = new GameDriver())
-                {
-                    stenciL game = driver.Game;
-                    driver.ToMainMenu();
-                    // Play, Single Arena, Smashball, first level, its rules, pad one joins and is ready, Start
-                    driver.Press(Keys.Enter, 10);
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.GameModeSelect);
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.ArenaSelect);
-                    driver.Press(Keys.Enter);
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.PlayerSetup);
-                    driver.Press(Keys.Enter);
-                    driver.Press(Keys.Enter);
-                    driver.Press(Keys.Space);
-                    driver.WaitFor(game.ArenaInGame);
+                stenciL game = driver.Game;
+                driver.ToMainMenu();
+                // Play, Single Arena, Smashball, first level, its rules, pad one joins and is ready, Start
+                driver.Press(Keys.Enter, 10);
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.GameModeSelect);
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.ArenaSelect);
+                driver.Press(Keys.Enter);
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.PlayerSetup);
+                driver.Press(Keys.Enter);
+                driver.Press(Keys.Enter);
+                driver.Press(Keys.Space);
+                driver.WaitFor(game.ArenaInGame);
 
-                    // a Smashball match played alone earns BoyAndBall: a popup with its name and description
-                    List<AchievementPopup> popups = GameDriver.Private<List<AchievementPopup>>(game, "mlAchievementPopups");
-                    Assert.Single(popups);
-                    Assert.Equal(AchievementStrings.BoyAndBallName, GameDriver.Private<string>(popups[0], "mstrAchievementName"));
-                    Assert.Equal(AchievementStrings.BoyAndBallDescription, string.Join(" ", GameDriver.Private<List<string>>(popups[0], "mlstrAchievementDescription")));
+                // a Smashball match played alone earns BoyAndBall: a popup with its name and description
+                List<AchievementPopup> popups = GameDriver.Private<List<AchievementPopup>>(game, "mlAchievementPopups");
+                Assert.Single(popups);
+                Assert.Equal(AchievementStrings.BoyAndBallName, GameDriver.Private<string>(popups[0], "mstrAchievementName"));
+                Assert.Equal(AchievementStrings.BoyAndBallDescription, string.Join(" ", GameDriver.Private<List<string>>(popups[0], "mlstrAchievementDescription")));
 
-                    // pause, Exit: the match stats screen saves the progress, read back by a new save handler
-                    driver.Press(Keys.Space, 10);
+                // pause, Exit: the match stats screen saves the progress, read back by a new save handler
+                driver.Press(Keys.Space, 10);
+                driver.Press(Keys.Down);
+                driver.Press(Keys.Down);
+                driver.Press(Keys.Space);
+                driver.WaitFor(game.ArenaStats);
+                BravoNorSaveHandler saved = new BravoNorSaveHandler(game);
+                saved.LoadGameData();
+                Assert.True(saved.UnlockedAchievements[(int)Achievements.Achievement.BoyAndBall]);
+                Assert.Equal(1, System.Linq.Enumerable.Count(saved.UnlockedAchievements, _b => _b));
+
+                // A leaves the stats for the level select, B twice back to the main menu, then Achievements
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.ArenaSelect);
+                driver.Press(Keys.Escape);
+                driver.WaitFor(game.GameModeSelect);
+                driver.Press(Keys.Escape);
+                driver.WaitFor(game.MainMenu);
+                for (int i = 0; i < 4; i++)
                     driver.Press(Keys.Down);
-                    driver.Press(Keys.Down);
-                    driver.Press(Keys.Space);
-                    driver.WaitFor(game.ArenaStats);
-                    BravoNorSaveHandler saved = new BravoNorSaveHandler(game);
-                    saved.LoadGameData();
-                    Assert.True(saved.UnlockedAchievements[(int)Achievements.Achievement.BoyAndBall]);
-                    Assert.Equal(1, System.Linq.Enumerable.Count(saved.UnlockedAchievements, _b => _b));
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.Achievements);
 
-                    // A leaves the stats for the level select, B twice back to the main menu, then Achievements
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.ArenaSelect);
-                    driver.Press(Keys.Escape);
-                    driver.WaitFor(game.GameModeSelect);
-                    driver.Press(Keys.Escape);
-                    driver.WaitFor(game.MainMenu);
-                    for (int i = 0; i < 4; i++)
-                        driver.Press(Keys.Down);
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.Achievements);
+                // the list: one category per group, BoyAndBall unlocked in Smashball's
+                List<AchievementCategoryInfo> categories = GameDriver.Private<List<AchievementCategoryInfo>>(game.Achievements, "AchievementInfo");
+                Assert.Equal(Achievements.AchievementList.Count, categories.Count);
+                AchievementCategoryInfo smashball = categories[0];
+                Assert.Equal("Smashball", smashball.CategoryName);
+                Assert.Equal("1 / " + Achievements.AchievementList[0].Value.Count, smashball.CategoryProgress);
+                AchievementInfo boyAndBall = smashball.Achievements[Achievements.AchievementList[0].Value.IndexOf(Achievements.Achievement.BoyAndBall)];
+                Assert.Equal(AchievementStrings.BoyAndBallName, boyAndBall.AchievementName);
+                Assert.True(boyAndBall.Unlocked);
+                Assert.Equal("0 / " + Achievements.AchievementList[1].Value.Count, categories[1].CategoryProgress);
 
-                    // the list: one category per group, BoyAndBall unlocked in Smashball's
-                    List<AchievementCategoryInfo> categories = GameDriver.Private<List<AchievementCategoryInfo>>(game.Achievements, "AchievementInfo");
-                    Assert.Equal(Achievements.AchievementList.Count, categories.Count);
-                    AchievementCategoryInfo smashball = categories[0];
-                    Assert.Equal("Smashball", smashball.CategoryName);
-                    Assert.Equal("1 / " + Achievements.AchievementList[0].Value.Count, smashball.CategoryProgress);
-                    AchievementInfo boyAndBall = smashball.Achievements[Achievements.AchievementList[0].Value.IndexOf(Achievements.Achievement.BoyAndBall)];
-                    Assert.Equal(AchievementStrings.BoyAndBallName, boyAndBall.AchievementName);
-                    Assert.True(boyAndBall.Unlocked);
-                    Assert.Equal("0 / " + Achievements.AchievementList[1].Value.Count, categories[1].CategoryProgress);
-
-                    // B leaves it
-                    driver.Frames(5);
-                    driver.Press(Keys.Escape);
-                    driver.WaitFor(game.MainMenu);
-                }
-            }
-            finally
-            {
-                Guide.SimulateTrialMode = true;
+                // B leaves it
+                driver.Frames(5);
+                driver.Press(Keys.Escape);
+                driver.WaitFor(game.MainMenu);
             }
         }
 
         [Fact]
         public void HallOfFameShowsTheLifetimeStatsPerPlayerAndStartLeavesIt()
         {
-            Guide.SimulateTrialMode = false;
-            try
+            using (GameDriver driver = new GameDriver(_bTrial: false))
             {
-                using (GameDriver driver = new GameDriver())
-                {
-                    stenciL game = driver.Game;
-                    driver.ToMainMenu();
-                    GamerStatsData lifetime = new GamerStatsData(GuestName(1));
-                    lifetime.Victories = 3;
-                    lifetime.Deaths = 7;
-                    lifetime.Kills = 12;
-                    game.GamerStats.GamerStatsData[lifetime.Gamertag] = lifetime;
+                stenciL game = driver.Game;
+                driver.ToMainMenu();
+                GamerStatsData lifetime = new GamerStatsData(GuestName(1));
+                lifetime.Victories = 3;
+                lifetime.Deaths = 7;
+                lifetime.Kills = 12;
+                game.GamerStats.GamerStatsData[lifetime.Gamertag] = lifetime;
 
-                    // Hall of Fame is the fourth entry of the full game's main menu
-                    for (int i = 0; i < 3; i++)
-                        driver.Press(Keys.Down);
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.ArenaStats);
-                    Assert.False(game.ArenaStats.DisplayLastMatchStats);
+                // Hall of Fame is the fourth entry of the full game's main menu
+                for (int i = 0; i < 3; i++)
+                    driver.Press(Keys.Down);
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.ArenaStats);
+                Assert.False(game.ArenaStats.DisplayLastMatchStats);
 
-                    // pad one's panel: its lifetime stats, general then per mode; no stats for a guest who never played
-                    List<List<KeyValuePair<string, string>>>[] panels = GameDriver.Private<List<List<KeyValuePair<string, string>>>[]>(game.ArenaStats, "maPlayerStatPanels");
-                    Assert.Contains(new KeyValuePair<string, string>(Strings.StatVictories, "3"), panels[0][0]);
-                    Assert.Contains(new KeyValuePair<string, string>(Strings.StatDeaths, "7"), panels[0][0]);
-                    Assert.Equal(4, panels[0].Count);
-                    Assert.Null(panels[1]);
+                // pad one's panel: its lifetime stats, general then per mode; no stats for a guest who never played
+                List<List<KeyValuePair<string, string>>>[] panels = GameDriver.Private<List<List<KeyValuePair<string, string>>>[]>(game.ArenaStats, "maPlayerStatPanels");
+                Assert.Contains(new KeyValuePair<string, string>(Strings.StatVictories, "3"), panels[0][0]);
+                Assert.Contains(new KeyValuePair<string, string>(Strings.StatDeaths, "7"), panels[0][0]);
+                Assert.Equal(4, panels[0].Count);
+                Assert.Null(panels[1]);
 
-                    // Start by the player in charge returns to the main menu
-                    driver.Frames(5);
-                    driver.Press(Keys.Space);
-                    driver.WaitFor(game.MainMenu);
-                }
-            }
-            finally
-            {
-                Guide.SimulateTrialMode = true;
+                // Start by the player in charge returns to the main menu
+                driver.Frames(5);
+                driver.Press(Keys.Space);
+                driver.WaitFor(game.MainMenu);
             }
         }
 

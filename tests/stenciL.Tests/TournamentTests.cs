@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using stenciL.InGame.GameModes;
 using Xunit;
@@ -50,8 +49,7 @@ namespace stenciL.Tests
 
         static GameDriver StartPaid()
         {
-            Guide.SimulateTrialMode = false;
-            GameDriver driver = new GameDriver();
+            GameDriver driver = new GameDriver(_bTrial: false);
             driver.ToMainMenu();
             return driver;
         }
@@ -61,87 +59,72 @@ namespace stenciL.Tests
         [InlineData(false)]
         public void TournamentEntryOffersThePurchaseInTheTrialAndOpensTheSetupOnceBought(bool _bTrial)
         {
-            Guide.SimulateTrialMode = _bTrial;
-            try
+            using (GameDriver driver = new GameDriver(_bTrial: _bTrial))
             {
-                using (GameDriver driver = new GameDriver())
+                stenciL game = driver.Game;
+                driver.ToMainMenu();
+                ChooseTournament(driver);
+                driver.Frames(60);
+                if (_bTrial)
                 {
-                    stenciL game = driver.Game;
-                    driver.ToMainMenu();
-                    ChooseTournament(driver);
-                    driver.Frames(60);
-                    if (_bTrial)
-                    {
-                        // the stand-in's message box is dismissed: still unpaid, back to the title where nobody is in charge
-                        Assert.Same(game.MainMenu, game.GameStateMgr.CurrentState);
-                        Assert.False(game.GameStateMgr.IsSwitching);
-                        Assert.Null(game.PlayerInCharge);
-                        Assert.True(game.IsTrialMode);
-                        Assert.False(game.IsInTournament);
-                    }
-                    else
-                    {
-                        driver.WaitFor(game.TournamentSetup);
-                    }
+                    // the stand-in's message box is dismissed: still unpaid, back to the title where nobody is in charge
+                    Assert.Same(game.MainMenu, game.GameStateMgr.CurrentState);
+                    Assert.False(game.GameStateMgr.IsSwitching);
+                    Assert.Null(game.PlayerInCharge);
+                    Assert.True(game.IsTrialMode);
+                    Assert.False(game.IsInTournament);
                 }
-            }
-            finally
-            {
-                Guide.SimulateTrialMode = true;
+                else
+                {
+                    driver.WaitFor(game.TournamentSetup);
+                }
             }
         }
 
         [Fact]
         public void RandomTournamentOfThreeRoundsCountsVictoriesShowsThePodiumAndReturnsToTheMainMenu()
         {
-            try
+            using (GameDriver driver = StartPaid())
             {
-                using (GameDriver driver = StartPaid())
+                stenciL game = driver.Game;
+
+                // a single arena visit first leaves Spot rules in the arena select (S21)
+                driver.Press(Keys.Enter, 10);
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.GameModeSelect);
+                driver.Press(Keys.Right);
+                driver.Press(Keys.Right);
+                driver.Press(Keys.Enter);
+                driver.WaitFor(game.ArenaSelect);
+                driver.Press(Keys.Escape);
+                driver.WaitFor(game.GameModeSelect);
+                driver.Press(Keys.Escape);
+                driver.WaitFor(game.MainMenu);
+
+                // the first random draw picks Deathmatch
+                int iSeed = 0;
+                while (new Random(iSeed).Next(game.LevelPacks.Count) != 1)
+                    iSeed++;
+                game.Random = new Random(iSeed);
+
+                ChooseTournament(driver);
+                SetupTournament(driver, 0);
+                for (int iRound = 0; iRound < 3; iRound++)
                 {
-                    stenciL game = driver.Game;
-
-                    // a single arena visit first leaves Spot rules in the arena select (S21)
-                    driver.Press(Keys.Enter, 10);
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.GameModeSelect);
-                    driver.Press(Keys.Right);
-                    driver.Press(Keys.Right);
-                    driver.Press(Keys.Enter);
-                    driver.WaitFor(game.ArenaSelect);
-                    driver.Press(Keys.Escape);
-                    driver.WaitFor(game.GameModeSelect);
-                    driver.Press(Keys.Escape);
-                    driver.WaitFor(game.MainMenu);
-
-                    // the first random draw picks Deathmatch
-                    int iSeed = 0;
-                    while (new Random(iSeed).Next(game.LevelPacks.Count) != 1)
-                        iSeed++;
-                    game.Random = new Random(iSeed);
-
-                    ChooseTournament(driver);
-                    SetupTournament(driver, 0);
-                    for (int iRound = 0; iRound < 3; iRound++)
-                    {
-                        driver.WaitFor(game.PlayerSetup);
-                        Assert.Equal(iRound, game.TournamentRoundIndex);
-                        Assert.Contains(game.ArenaSelect.LevelPack.Levels, level => level.Filepath == game.ArenaInGame.LevelName);
-                        PlayRound(driver);
-                        if (iRound == 0)
-                            Assert.Equal(10, ((DeathmatchMode)game.ArenaInGame.GameMode).ScoreLimit);
-                    }
-                    Assert.Equal(new[] { 3, 0, 0, 0 }, game.TournamentPlayerVictories);
-
-                    // the podium shows by itself, then the main menu
-                    driver.WaitFor(game.TournamentPodium);
-                    driver.WaitFor(game.MainMenu, 900);
-                    Assert.False(game.IsInTournament);
-                    Assert.Equal(PlayerIndex.One, game.PlayerInCharge);
+                    driver.WaitFor(game.PlayerSetup);
+                    Assert.Equal(iRound, game.TournamentRoundIndex);
+                    Assert.Contains(game.ArenaSelect.LevelPack.Levels, level => level.Filepath == game.ArenaInGame.LevelName);
+                    PlayRound(driver);
+                    if (iRound == 0)
+                        Assert.Equal(10, ((DeathmatchMode)game.ArenaInGame.GameMode).ScoreLimit);
                 }
-            }
-            finally
-            {
-                Guide.SimulateTrialMode = true;
+                Assert.Equal(new[] { 3, 0, 0, 0 }, game.TournamentPlayerVictories);
+
+                // the podium shows by itself, then the main menu
+                driver.WaitFor(game.TournamentPodium);
+                driver.WaitFor(game.MainMenu, 900);
+                Assert.False(game.IsInTournament);
+                Assert.Equal(PlayerIndex.One, game.PlayerInCharge);
             }
         }
 
@@ -152,34 +135,27 @@ namespace stenciL.Tests
         [InlineData(2)]
         public void ChoosingTournamentPutsAPlayerInChargeOfTheNextModeSelect(int _iLevelSelectMode)
         {
-            try
+            using (GameDriver driver = StartPaid())
             {
-                using (GameDriver driver = StartPaid())
+                stenciL game = driver.Game;
+                ChooseTournament(driver);
+                SetupTournament(driver, _iLevelSelectMode);
+                Assert.Equal((stenciL.LevelSelectMode)_iLevelSelectMode, game.TournamentLevelSelectMode);
+                for (int iRound = 0; iRound < 2; iRound++)
                 {
-                    stenciL game = driver.Game;
-                    ChooseTournament(driver);
-                    SetupTournament(driver, _iLevelSelectMode);
-                    Assert.Equal((stenciL.LevelSelectMode)_iLevelSelectMode, game.TournamentLevelSelectMode);
-                    for (int iRound = 0; iRound < 2; iRound++)
-                    {
-                        // Smashball, its first level, its rules as they are
-                        driver.WaitFor(game.GameModeSelect);
-                        Assert.Equal(PlayerIndex.One, game.PlayerInCharge);
-                        Assert.Equal(iRound, game.TournamentRoundIndex);
-                        driver.Press(Keys.Enter);
-                        driver.WaitFor(game.ArenaSelect);
-                        driver.Press(Keys.Enter);
-                        driver.Press(Keys.Enter);
-                        PlayRound(driver);
-                    }
-                    Assert.Equal(new[] { 2, 0, 0, 0 }, game.TournamentPlayerVictories);
+                    // Smashball, its first level, its rules as they are
                     driver.WaitFor(game.GameModeSelect);
                     Assert.Equal(PlayerIndex.One, game.PlayerInCharge);
+                    Assert.Equal(iRound, game.TournamentRoundIndex);
+                    driver.Press(Keys.Enter);
+                    driver.WaitFor(game.ArenaSelect);
+                    driver.Press(Keys.Enter);
+                    driver.Press(Keys.Enter);
+                    PlayRound(driver);
                 }
-            }
-            finally
-            {
-                Guide.SimulateTrialMode = true;
+                Assert.Equal(new[] { 2, 0, 0, 0 }, game.TournamentPlayerVictories);
+                driver.WaitFor(game.GameModeSelect);
+                Assert.Equal(PlayerIndex.One, game.PlayerInCharge);
             }
         }
     }
