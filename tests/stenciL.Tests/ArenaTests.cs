@@ -11,31 +11,6 @@ namespace stenciL.Tests
     // Single arena matches (issue 10 jobs 2 and 3), played from the main menu with pad one only.
     public class ArenaTests
     {
-        // Main menu -> Play -> Single Arena -> mode -> level -> rules -> player setup (pad one joins, gets ready, starts)
-        static void ToArenaInGame(GameDriver _driver, int _iModeIndex, int _iLevelIndex, params Keys[] _aRuleKeys)
-        {
-            stenciL game = _driver.Game;
-            _driver.ToMainMenu();
-            _driver.Press(Keys.Enter, 10);
-            _driver.Press(Keys.Enter);
-            _driver.WaitFor(game.GameModeSelect);
-            for (int i = 0; i < _iModeIndex; i++)
-                _driver.Press(Keys.Right);
-            _driver.Press(Keys.Enter);
-            _driver.WaitFor(game.ArenaSelect);
-            for (int i = 0; i < _iLevelIndex; i++)
-                _driver.Press(Keys.Down);
-            _driver.Press(Keys.Enter);
-            foreach (Keys key in _aRuleKeys)
-                _driver.Press(key);
-            _driver.Press(Keys.Enter);
-            _driver.WaitFor(game.PlayerSetup);
-            _driver.Press(Keys.Enter);
-            _driver.Press(Keys.Enter);
-            _driver.Press(Keys.Space);
-            _driver.WaitFor(game.ArenaInGame);
-        }
-
         // Frames are slow under Xvfb and the game catches up with several updates a frame, so play goes by real time.
         // Keys are given by frame: drive right, and every 6 frames charge the shock wave (X) for 3 frames, then release it.
         static bool Play(GameDriver _driver, Func<bool> _done, double _fMaxSeconds, bool _bShockWaves = true)
@@ -63,7 +38,7 @@ namespace stenciL.Tests
             using (GameDriver driver = new GameDriver(_bTrial: false))
             {
                 stenciL game = driver.Game;
-                ToArenaInGame(driver, 0, 0, Keys.Left, Keys.Left, Keys.Left); // score limit 10 -> 1
+                driver.ToArenaInGame(0, 0, Keys.Left, Keys.Left, Keys.Left); // score limit 10 -> 1
                 Assert.Equal("Smashball/01", game.ArenaInGame.LevelName);
                 SmashballMode mode = Assert.IsType<SmashballMode>(game.ArenaInGame.GameMode);
 
@@ -97,7 +72,7 @@ namespace stenciL.Tests
             using (GameDriver driver = new GameDriver())
             {
                 stenciL game = driver.Game;
-                ToArenaInGame(driver, _iModeIndex, 1);
+                driver.ToArenaInGame(_iModeIndex, 1);
                 Assert.Equal(_strLevel, game.ArenaInGame.LevelName);
                 Assert.IsType(_modeType, game.ArenaInGame.GameMode);
                 Assert.Equal(60f, game.ArenaInGame.GameMode.TimeLimit);
@@ -117,7 +92,7 @@ namespace stenciL.Tests
             using (GameDriver driver = new GameDriver())
             {
                 stenciL game = driver.Game;
-                ToArenaInGame(driver, 0, 0);
+                driver.ToArenaInGame(0, 0);
                 GamerStatsData matchStats = game.ArenaInGame.MatchGamerStats.MatchGamerStatsData[0];
                 Play(driver, () => false, 4, false); // countdown
 

@@ -18,10 +18,11 @@ namespace stenciL.Tests
             return InstanceOf(_game.CampaignInGame).Players[0];
         }
 
-        // Play > Campaign
-        static void ToLevelSelect(GameDriver _driver)
+        // Play > Campaign, after the progress of earlier play (levels unlocked)
+        static void ToLevelSelect(GameDriver _driver, int _iLastUnlockedLevel = 0)
         {
             _driver.ToMainMenu();
+            _driver.Game.SaveDataHandler.LastUnlockedLevel = _iLastUnlockedLevel;
             _driver.Press(Keys.Enter, 10);
             _driver.Press(Keys.Down);
             _driver.Press(Keys.Down);
@@ -149,13 +150,7 @@ namespace stenciL.Tests
             using (GameDriver driver = new GameDriver())
             {
                 stenciL game = driver.Game;
-                driver.ToMainMenu();
-                game.SaveDataHandler.LastUnlockedLevel = 3;   // progress of earlier play
-                driver.Press(Keys.Enter, 10);
-                driver.Press(Keys.Down);
-                driver.Press(Keys.Down);
-                driver.Press(Keys.Enter);
-                driver.WaitFor(game.CampaignLevelSelect);
+                ToLevelSelect(driver, 3);
                 Assert.Equal(3, game.CampaignLevelSelect.LevelIndex);
 
                 driver.Press(Keys.Enter, 30);
@@ -176,13 +171,7 @@ namespace stenciL.Tests
             using (GameDriver driver = new GameDriver(_bTrial: false))
             {
                 stenciL game = driver.Game;
-                driver.ToMainMenu();
-                game.SaveDataHandler.LastUnlockedLevel = 9;   // progress of earlier play
-                driver.Press(Keys.Enter, 10);
-                driver.Press(Keys.Down);
-                driver.Press(Keys.Down);
-                driver.Press(Keys.Enter);
-                driver.WaitFor(game.CampaignLevelSelect);
+                ToLevelSelect(driver, 9);
                 Assert.Equal(9, game.CampaignLevelSelect.LevelIndex);
                 driver.Press(Keys.Enter);
                 driver.WaitFor(game.CampaignInGame);

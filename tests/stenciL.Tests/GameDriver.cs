@@ -79,6 +79,30 @@ namespace stenciL.Tests
             Frames(10);
         }
 
+        // Main menu -> Play -> Single Arena -> mode -> level -> rules -> player setup (pad one joins, gets ready, starts)
+        public void ToArenaInGame(int _iModeIndex, int _iLevelIndex, params Keys[] _aRuleKeys)
+        {
+            ToMainMenu();
+            Press(Keys.Enter, 10);
+            Press(Keys.Enter);
+            WaitFor(Game.GameModeSelect);
+            for (int i = 0; i < _iModeIndex; i++)
+                Press(Keys.Right);
+            Press(Keys.Enter);
+            WaitFor(Game.ArenaSelect);
+            for (int i = 0; i < _iLevelIndex; i++)
+                Press(Keys.Down);
+            Press(Keys.Enter);
+            foreach (Keys key in _aRuleKeys)
+                Press(key);
+            Press(Keys.Enter);
+            WaitFor(Game.PlayerSetup);
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+            Press(Keys.Space);
+            WaitFor(Game.ArenaInGame);
+        }
+
         public void Dispose()
         {
             GamePadManager.KeyboardReader = Keyboard.GetState;

@@ -20,20 +20,8 @@ namespace stenciL.Tests
             using (GameDriver driver = new GameDriver(_bTrial: false))
             {
                 stenciL game = driver.Game;
-                driver.ToMainMenu();
                 // Play, Single Arena, Smashball, first level, its rules, pad one joins and is ready, Start
-                driver.Press(Keys.Enter, 10);
-                driver.Press(Keys.Enter);
-                driver.WaitFor(game.GameModeSelect);
-                driver.Press(Keys.Enter);
-                driver.WaitFor(game.ArenaSelect);
-                driver.Press(Keys.Enter);
-                driver.Press(Keys.Enter);
-                driver.WaitFor(game.PlayerSetup);
-                driver.Press(Keys.Enter);
-                driver.Press(Keys.Enter);
-                driver.Press(Keys.Space);
-                driver.WaitFor(game.ArenaInGame);
+                driver.ToArenaInGame(0, 0);
 
                 // a Smashball match played alone earns BoyAndBall: a popup with its name and description
                 List<AchievementPopup> popups = GameDriver.Private<List<AchievementPopup>>(game, "mlAchievementPopups");
