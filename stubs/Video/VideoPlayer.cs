@@ -2,7 +2,7 @@
 // is the video's blank frame.
 namespace Microsoft.Xna.Framework.Media
 {
-    public class VideoPlayer
+    public class VideoPlayer : System.IDisposable
     {
         private Video mVideo;
 
@@ -18,6 +18,12 @@ namespace Microsoft.Xna.Framework.Media
         public Microsoft.Xna.Framework.Graphics.Texture2D GetTexture()
         {
             return mVideo.BlankFrame;
+        }
+
+        // Stops playing: the player lets go of its video
+        public void Dispose()
+        {
+            mVideo = null;
         }
     }
 }

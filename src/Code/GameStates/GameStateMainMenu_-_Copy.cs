@@ -223,6 +223,7 @@ namespace stenciL.GameStates
 
         public override void Stop()
         {
+            mVideoPlayer.Dispose();
             mGameInstance.Stop();
             mGameInstance = null;
             mContent.Unload();

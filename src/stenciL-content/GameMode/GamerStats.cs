@@ -54,6 +54,7 @@ namespace stenciL
                     }
                     catch
                     {
+                        stream.Close();
                     }
                 }
             }

@@ -92,8 +92,11 @@ namespace stenciL
             AddCounts(BestFriend, _data.BestFriend);
             AddCounts(BestEnemy, _data.BestEnemy);
 
-            Nemesis = _data.Nemesis;
-            Victim = _data.Victim;
+            // a match with no nemesis or victim keeps the career's
+            if (_data.Nemesis != Strings.StatNone)
+                Nemesis = _data.Nemesis;
+            if (_data.Victim != Strings.StatNone)
+                Victim = _data.Victim;
 
             Kills += _data.Kills;
             DoubleKills += _data.DoubleKills;

@@ -301,7 +301,7 @@ namespace stenciL.GameStates
         }
         private void UpdateGamerStats( PlayerIndex _playerIndex )
         {
-            if ( !DisplayLastMatchStats )
+            if ( !DisplayLastMatchStats && mGameInstance.Players.ContainsKey( ( int )_playerIndex ) )
             {
                 int iPlayer = ( int )_playerIndex;
                 string strPlayerName = mGameInstance.Players[ iPlayer ].PlayerName;
@@ -311,15 +311,24 @@ namespace stenciL.GameStates
                     maPlayerStatPanels[ iPlayer ] = new List<List<KeyValuePair<string, string>>>
                     {
                         mGame.GamerStats.GamerStatsData[ strPlayerName ].CreateHallOfFameStatsList(),
-                        SmashballMode.CreateStatsList( mGame.GamerStats.GamerStatsData[ strPlayerName ] ),
                         DeathmatchMode.CreateStatsList( mGame.GamerStats.GamerStatsData[ strPlayerName ] ),
+                        SmashballMode.CreateStatsList( mGame.GamerStats.GamerStatsData[ strPlayerName ] ),
                         SpotArenaMode.CreateStatsList( mGame.GamerStats.GamerStatsData[ strPlayerName ] )
                     };
+
+                    float fStatMaxScroll = 0f;
+                    foreach ( List<KeyValuePair<string, string>> statPanels in maPlayerStatPanels[ iPlayer ] )
+                    {
+                        fStatMaxScroll += statPanels.Count * 40f;
+                    }
+
+                    mafStatMaxScrolling[ iPlayer ] = Math.Max( 0f, fStatMaxScroll - 370f );
                 }
                 else
                 {
                     maPlayerStatPanels[ iPlayer ] = null;
                 }
+                mafStatScrolling[ iPlayer ] = 0f;
             }
         }
 

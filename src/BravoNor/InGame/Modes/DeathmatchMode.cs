@@ -251,7 +251,7 @@ public DeathmatchMode(GameInstance _gameInstance, Rules _rules, RulesDef _rulesD
 					Teams[_player.PlayerTeam].Score--;
 					break;
 				case DeathmatchObjective.FragLimit:
-					if (null != _player.Vehicle.LastImpulseVehicle)
+					if (null != _player.Vehicle.LastImpulseVehicle && _player.Vehicle.LastImpulseVehicle.Player.PlayerTeam != _player.PlayerTeam)
 						Teams[_player.Vehicle.LastImpulseVehicle.Player.PlayerTeam].Score++;
 					break;
 			}

@@ -315,7 +315,10 @@ namespace stenciL.InGame
                 try
                 {
                     GamerProfile gamerProfile = gamer.GetProfile();
-                    Players[(int)gamer.PlayerIndex].PlayerPicture = Texture2D.FromStream(Game.GraphicsDevice, gamerProfile.GetGamerPicture());
+                    using (System.IO.Stream pictureStream = gamerProfile.GetGamerPicture())
+                    {
+                        Players[(int)gamer.PlayerIndex].PlayerPicture = Texture2D.FromStream(Game.GraphicsDevice, pictureStream);
+                    }
                 }
                 catch { }
             }
@@ -986,6 +989,10 @@ namespace stenciL.InGame
             }
             if (LevelRenderer.BatchedSpritesCount > 0)
             {
+                if (mUnderSceneryVertexBuffer != null)
+                {
+                    mUnderSceneryVertexBuffer.Dispose();
+                }
                 mUnderSceneryVertexBuffer = new VertexBuffer(Game.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, LevelRenderer.BatchedSpritesCount * 3 * 2, BufferUsage.WriteOnly);
                 mUnderSceneryVertexBuffer.SetData<VertexPositionColorTexture>(LevelRenderer.BatchSpriteVertices, 0, LevelRenderer.BatchedSpritesCount * 3 * 2);
             }
@@ -996,6 +1003,10 @@ namespace stenciL.InGame
             }
             if (LevelRenderer.BatchedSpritesCount > 0)
             {
+                if (mAboveSceneryVertexBuffer != null)
+                {
+                    mAboveSceneryVertexBuffer.Dispose();
+                }
                 mAboveSceneryVertexBuffer = new VertexBuffer(Game.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, LevelRenderer.BatchedSpritesCount * 3 * 2, BufferUsage.WriteOnly);
                 mAboveSceneryVertexBuffer.SetData<VertexPositionColorTexture>(LevelRenderer.BatchSpriteVertices, 0, LevelRenderer.BatchedSpritesCount * 3 * 2);
             }
@@ -1107,6 +1118,11 @@ namespace stenciL.InGame
             GamePad.SetVibration(PlayerIndex.Four, 0f, 0f);
 
             StopPhysicsThread();
+            if (mPhysicsDoneEvent != null)
+            {
+                mPhysicsDoneEvent.Dispose();
+                mNeedsPhysicsEvent.Dispose();
+            }
 
             Game.GraphicsDevice.DeviceReset -= mOnDeviceResetHandler;
             Game.Exiting -= mOnExitingEventHandler;
@@ -1172,7 +1188,10 @@ namespace stenciL.InGame
                 {
                     try
                     {
-                        tPlayerPicture = Texture2D.FromStream(Game.GraphicsDevice, Gamer.SignedInGamers[(PlayerIndex)(iPlayerNumber)].GetProfile().GetGamerPicture());
+                        using (System.IO.Stream pictureStream = Gamer.SignedInGamers[(PlayerIndex)(iPlayerNumber)].GetProfile().GetGamerPicture())
+                        {
+                            tPlayerPicture = Texture2D.FromStream(Game.GraphicsDevice, pictureStream);
+                        }
                     }
                     catch { }
                 }
@@ -1677,7 +1696,7 @@ namespace stenciL.InGame
                     {
                         vPosition += new Vector2(Game.AnnouncementFont.MeasureString(mstrAnimatedText.Substring(0, iTextLen - 1)).X * (1.5f - mAnimatedTextFadeAnim.CurrentValue * 0.5f), 0f);
                     }
-                    string strSubtext = mstrAnimatedText.Substring(iTextLen, 1);
+                    string strSubtext = mstrAnimatedText.Substring(iTextLen - 1, 1);
                     Vector2 vSubTextSize = Game.AnnouncementFont.MeasureString(strSubtext);
                     Game.DrawBlurredText(Game.AnnouncementFont, strSubtext, vPosition - vTextSize / 2 * (1.5f - mAnimatedTextFadeAnim.CurrentValue * 0.5f) + vSubTextSize / 2, Color.White * 0.80f, pStrokeColor, vSubTextSize / 2, 2f);
                     Game.DrawBlurredText(Game.AnnouncementStrokeFont, strSubtext, vPosition - vTextSize / 2 * (1.5f - mAnimatedTextFadeAnim.CurrentValue * 0.5f) + vSubTextSize / 2, Color.White, pStrokeColor, vSubTextSize / 2, 2f);

@@ -112,7 +112,7 @@ namespace stenciL.InGame.GameModes
           Spot randomSpot;
 
           randomSpot = currentActiveSpot;
-          while (ReferenceEquals(randomSpot, mGameInstance.ActiveSpot))
+          while (randomSpot == null || (ReferenceEquals(randomSpot, mGameInstance.ActiveSpot) && mGameInstance.Spots.Count > 1))
           {
             randomSpot = mGameInstance.Spots[mRandom.Next(mGameInstance.Spots.Count)];
           }

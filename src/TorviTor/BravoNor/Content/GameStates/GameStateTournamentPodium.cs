@@ -153,6 +153,10 @@ namespace stenciL.GameStates
             int iactivePlayerIndex = 0;
             foreach (Team team in mlOrderedTeams)
             {
+                if (team == null)
+                {
+                    continue;
+                }
                 Player player = mGameInstance.Players[team.TeamIndex];
                 if (mGame.GamePadMgr.GamePadStates[(int)player.PlayerIndex].IsConnected)
                 {

@@ -78,17 +78,17 @@ namespace stenciL.InGame.HUD
 						0, 0,
 						(int)Math.Ceiling(mfDisplayedHealth * mHealthBarTex.Width / 100), mHealthBarTex.Height),
 					displayedHealthColor);
+			
+				Color healthColor = (mfDisplayedHealth < mPlayer.Vehicle.Health) ? Color.White * 0.5f : Color.White;
+			
+				mGameInstance.Game.SpriteBatch.Draw(
+					mHealthBarTex,
+					mvPosition + new Vector2(74f, 40f),
+					new Rectangle(
+						0, 0,
+						(int)Math.Ceiling(mPlayer.Vehicle.Health * mHealthBarTex.Width / 100), mHealthBarTex.Height),
+					healthColor);
 			}
-			
-			Color healthColor = (mfDisplayedHealth < mPlayer.Vehicle.Health) ? Color.White * 0.5f : Color.White;
-			
-			mGameInstance.Game.SpriteBatch.Draw(
-				mHealthBarTex,
-				mvPosition + new Vector2(74f, 40f),
-				new Rectangle(
-					0, 0,
-					(int)Math.Ceiling(mPlayer.Vehicle.Health * mHealthBarTex.Width / 100), mHealthBarTex.Height),
-				healthColor);
 			
 			mGameInstance.Game.SpriteBatch.DrawString(
 				mGameInstance.Game.SmallFont,

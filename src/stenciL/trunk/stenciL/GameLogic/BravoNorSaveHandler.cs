@@ -144,6 +144,7 @@ namespace stenciL
             for (int i = 0; i < Math.Min(achievementsCount, UnlockedAchievements.Length); ++i) {
                 UnlockedAchievements[i] = _input.ReadBoolean();
             }
+            _input.ReadBytes(Math.Max(0, achievementsCount - UnlockedAchievements.Length)); // flags of achievements this version lacks
 
             ((stenciL)Game).GamerStats.Read(_input);
         }

@@ -124,7 +124,7 @@ namespace stenciL.InGame.GameModes
 
                 if (IsCompleted() || IsOver())
                 {
-                    mGameInstance.DisplayAnimatedText(String.Format(Strings.TeamWins, GetWinningTeam().TeamIndex + 1), sRightTeamColor);
+                    mGameInstance.DisplayAnimatedText(String.Format(Strings.TeamWins, GetWinningTeam().TeamIndex + 1), GetWinningTeam().TeamIndex == 0 ? sLeftTeamColor : sRightTeamColor);
                 }
             }
         }
@@ -241,7 +241,7 @@ namespace stenciL.InGame.GameModes
                             }
                             mGameInstance.MatchGamerStats.MatchGamerStatsData[(int)ballSpawner.Ball.LastImpulseVehicle.Player.PlayerIndex].Goals++;
 
-                            if (ballSpawner.Ball.LastButOneImpulseVehicle != null && ballSpawner.Ball.LastButOneImpulseVehicle.Player.PlayerTeam == 0)
+                            if (ballSpawner.Ball.LastButOneImpulseVehicle != null && ballSpawner.Ball.LastButOneImpulseVehicle != ballSpawner.Ball.LastImpulseVehicle && ballSpawner.Ball.LastButOneImpulseVehicle.Player.PlayerTeam == 0)
                             {
                                 mGameInstance.MatchGamerStats.MatchGamerStatsData[(int)ballSpawner.Ball.LastButOneImpulseVehicle.Player.PlayerIndex].GoalAssists++;
                             }
