@@ -117,6 +117,54 @@ namespace stenciL.Tests
             }
         }
 
+        // Issue 17 find 7, issue 18 finds 6 and 14: a spot and the crusher bar act on a vehicle whose wheel touches them, not on one
+        // whose wheel is only within their bounding box (the wheel's centre 17 px out from the spot's corner, 23 px above the bar);
+        // a Spot level with a single spot activates it again once it is picked up.
+        [Fact]
+        public void SensorsActOnTheVehiclesTheyTouchAndALoneSpotComesBack()
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                GameInstance instance = new GameInstance(driver.Game, "Spot/01", new Dictionary<int, int> { { 0, 0 } }, false);
+                instance.SetupGameMode(null, null);
+                Vehicle vehicle = instance.Players[0].Vehicle;
+                instance.Spots.RemoveRange(1, 2);
+                instance.GameMode.Update(1f / 60f); // activates the only spot
+                Spot spot = instance.ActiveSpot;
+                Vector2 vCorner = spot.Light.Position - new Vector2(25f); // the spot is a 50 px square
+                foreach (float fOffset in new[] { 17f, 10f })
+                {
+                    vehicle.Spawn(vCorner - new Vector2(26f + fOffset, fOffset)); // the right wheel is 26 px right of the vehicle
+                    instance.Physics.Step(1f / 180f, 2, 1);
+                    spot.Update(1f / 60f);
+                    Assert.Equal(fOffset * 1.414f > 20f, spot.IsActive); // the wheel's radius is 20 px
+                    vehicle.Unspawn();
+                }
+                Assert.Equal(100, instance.GameMode.Teams[0].Score);
+
+                Assert.True(System.Threading.Tasks.Task.Run(() => instance.GameMode.Update(1f / 60f)).Wait(5000), "the mode hangs");
+                Assert.Same(spot, instance.ActiveSpot);
+                Assert.True(spot.IsActive);
+                instance.Stop();
+
+                instance = new GameInstance(driver.Game, "CreditsPlayground", new Dictionary<int, int> { { 0, 0 } }, false);
+                instance.SetupGameMode(null, null);
+                vehicle = instance.Players[0].Vehicle;
+                vehicle.Start(); // as GameInstance.Start does, without the physics thread
+                Vector2 vFrontBar = instance.CrusherBar.Position + new Vector2(0f, 675f); // the bottom bar, at 1.25 half screens
+                foreach (float fGap in new[] { 23f, 19f })
+                {
+                    Assert.False(vehicle.IsAlive);
+                    vehicle.Spawn(vFrontBar - new Vector2(26f, fGap));
+                    instance.Physics.Step(1f / 180f, 2, 1);
+                    instance.CrusherBar.Update(1f / 60f);
+                    Assert.Equal(fGap < 20f, !vehicle.IsAlive);
+                    vehicle.Unspawn();
+                }
+                instance.Stop();
+            }
+        }
+
         // as GameStateCampaignInGame: one player, pad one, the mode from the level, then Start
         private static GameInstance StartLevel(GameDriver _driver, string _strLevel)
         {

@@ -69,6 +69,7 @@ namespace stenciL.InGame.GameObjects
                             mSFX.Play();
 
                             spawner.Ball.Unspawn();
+                            break;
                         }
                     }
                 }

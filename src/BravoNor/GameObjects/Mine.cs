@@ -117,6 +117,10 @@ namespace stenciL.InGame.GameObjects
                         Body.SetActive(false);
                     }
                 }
+                else
+                {
+                    mfDeactivateTimer = 0f;
+                }
             }
 
 
@@ -124,7 +128,7 @@ namespace stenciL.InGame.GameObjects
             {
                 // Sweep for ball hits
                 ContactEdge contacts = Body.GetContactList();
-                while (contacts != null)
+                while (contacts != null && !mbCollected)
                 {
                     if (contacts.Contact.IsTouching())
                     {

@@ -417,7 +417,7 @@ namespace stenciL.InGame.GameObjects
 			Color totalColor = new Color(1.0f, 1.0f, 1.0f) * fAlpha;
 			
 			bool bIvulnerabilityBlink = false;
-			if (!this.mbIsInvulnerable && this.mfTimer % (mfTimer / 2 ) < this.mfTimer / 8)
+			if (!this.mbIsInvulnerable && (sfLifeDuration - this.mfTimer) % (mfTimer / 2 ) < this.mfTimer / 8)
 			{
 				bIvulnerabilityBlink = true;
 			}
@@ -473,7 +473,7 @@ namespace stenciL.InGame.GameObjects
 				for (int i = 0; i < siTrailHistoryMax; i++)
 				{
 					// is this one of the latest positions?
-					if (i > this.miTrailHistoryIndex - this.miTrailHistorySize)
+					if (i < this.miTrailHistorySize)
 					{
 						// calc index
 						int index = i - this.miTrailHistoryIndex;
@@ -506,9 +506,9 @@ namespace stenciL.InGame.GameObjects
 								if (fDistance > 4.0f)
 								{
 									// draw a sprite every 4 pixels
-									for (int count = 0; count < Math.Min(sfLifeDuration, fDistance) / 4.0f; count++)
+									for (int count = 0; count < fDistance / 4.0f; count++)
 									{
-										Vector2 vDrawPos = Vector2.Lerp(vPos, this.mvTrailPositions[i], (count / Math.Min(sfLifeDuration, fDistance)  * 4.0f));
+										Vector2 vDrawPos = Vector2.Lerp(vPos, this.mvTrailPositions[i], (count / fDistance  * 4.0f));
 										
 										// batch draw
 										this.mGameInstance.LevelRenderer.

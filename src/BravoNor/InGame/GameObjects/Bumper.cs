@@ -60,7 +60,7 @@ namespace stenciL.InGame.GameObjects
                 Vehicle vehicle = null;
                 for (ContactEdge contactEdge = mBody.GetContactList(); contactEdge != null; contactEdge = contactEdge.Next)
                 {
-                    if (contactEdge.Contact.GetFixtureA() == mSensorFixture || contactEdge.Contact.GetFixtureB() == mSensorFixture)
+                    if (contactEdge.Contact.IsTouching() && (contactEdge.Contact.GetFixtureA() == mSensorFixture || contactEdge.Contact.GetFixtureB() == mSensorFixture))
                     {
                         Fixture otherFixture = (contactEdge.Contact.GetFixtureA() == mSensorFixture ? contactEdge.Contact.GetFixtureB() : contactEdge.Contact.GetFixtureA());
                         Vehicle otherVehicle = otherFixture.GetBody().GetUserData() as Vehicle;

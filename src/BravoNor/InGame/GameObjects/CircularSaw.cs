@@ -123,6 +123,10 @@ namespace stenciL.InGame.GameObjects
                         mBody.SetActive(false);
                     }
                 }
+                else
+                {
+                    mfDeactivateTimer = 0.0f;
+                }
             }
 
             // Apply movement along path
@@ -162,7 +166,7 @@ namespace stenciL.InGame.GameObjects
                     lvNormalDirection.Normalize();
                 }
 
-                mBody.Position += lvNormalDirection * sfSpeed * _fElapsedTime;
+                mBody.Position += lvNormalDirection * sfSpeed * fTimeLeft;
 
                 mvPosition = mBody.Position * 20.0f;
             }

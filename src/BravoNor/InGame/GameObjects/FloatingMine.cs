@@ -98,7 +98,7 @@ namespace stenciL.InGame.GameObjects
 
 			if (!this.mbCollected)
 			{
-				for (ContactEdge contactedge = this.mBody.GetContactList(); contactedge != null; contactedge = contactedge.Next)
+				for (ContactEdge contactedge = this.mBody.GetContactList(); contactedge != null && !this.mbCollected; contactedge = contactedge.Next)
 				{
 					if (contactedge.Contact.IsTouching())
 					{
@@ -127,7 +127,7 @@ namespace stenciL.InGame.GameObjects
 								float fAngle = (float)(Math.Atan2(vForce.Y, vForce.X));
 								Vector2 vImpulse = new Vector2(sfExplodeImpulse * (float)(Math.Cos(fAngle)), sfExplodeImpulse * (float)(Math.Sin(fAngle)));
 								otherObj.Damage(40.0f, false);
-								otherBody.ApplyLinearImpulse(vImpulse, Vector2.Zero);
+								otherBody.ApplyLinearImpulse(vImpulse, otherBody.GetWorldCenter());
 							}
 						}
 					}

@@ -99,6 +99,7 @@ namespace stenciL.InGame.GameObjects
                     }
                     return;
                 }
+                mfDeactivateTimer = 0.0f;
 
                 for (ContactEdge contactEdge = mBody.GetContactList(); contactEdge != null; contactEdge = contactEdge.Next)
                 {

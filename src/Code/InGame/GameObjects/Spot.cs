@@ -84,9 +84,9 @@ namespace stenciL.InGame.GameObjects
 
                 if (mBody.GetContactList() != null)
                 {
-                    for (ContactEdge contactEdge = mBody.GetContactList(); contactEdge != null; contactEdge = contactEdge.Next)
+                    for (ContactEdge contactEdge = mBody.GetContactList(); contactEdge != null && IsActive; contactEdge = contactEdge.Next)
                     {
-                        if (contactEdge.Contact.GetFixtureA() == this.mFixture || contactEdge.Contact.GetFixtureB() == this.mFixture)
+                        if (contactEdge.Contact.IsTouching() && (contactEdge.Contact.GetFixtureA() == this.mFixture || contactEdge.Contact.GetFixtureB() == this.mFixture))
                         {
                             Fixture otherFixture = (contactEdge.Contact.GetFixtureA() == this.mFixture ? contactEdge.Contact.GetFixtureB() : contactEdge.Contact.GetFixtureA());
                             Vehicle vehicleObject = otherFixture.GetBody().GetUserData() as Vehicle;

@@ -95,8 +95,8 @@ namespace stenciL.InGame.GameObjects
 			}
 			else
 			{
-				mFrontBody.Position = new Vector2(mFrontBody.Position.X + 10f * _fElapsedTime, mFrontBody.Position.Y);
-				mBackBody.Position = new Vector2(mBackBody.Position.X + 10f * _fElapsedTime, mBackBody.Position.Y);
+				mFrontBody.Position = new Vector2(mFrontBody.Position.X + (IsUp ? -1 : 1) * 100 / GameInstance.PhysicsRatio * _fElapsedTime, mFrontBody.Position.Y);
+				mBackBody.Position = new Vector2(mBackBody.Position.X + (IsUp ? -1 : 1) * 100 / GameInstance.PhysicsRatio * _fElapsedTime, mBackBody.Position.Y);
 			}
 
 			mvFrontPosition = mFrontBody.Position * GameInstance.PhysicsRatio;
@@ -108,7 +108,7 @@ namespace stenciL.InGame.GameObjects
 
 				while (contact != null)
 				{
-					if (contact.Contact.GetFixtureA() == mFrontSensorFixture || contact.Contact.GetFixtureB() == mFrontSensorFixture)
+					if (contact.Contact.IsTouching() && (contact.Contact.GetFixtureA() == mFrontSensorFixture || contact.Contact.GetFixtureB() == mFrontSensorFixture))
 					{
 						Fixture otherSensor = contact.Contact.GetFixtureA() == mFrontSensorFixture ? contact.Contact.GetFixtureB() : contact.Contact.GetFixtureA();
 
@@ -130,7 +130,7 @@ namespace stenciL.InGame.GameObjects
 
 				while (contact != null)
 				{
-					if (contact.Contact.GetFixtureA() == mBackSensorFixture || contact.Contact.GetFixtureB() == mBackSensorFixture)
+					if (contact.Contact.IsTouching() && (contact.Contact.GetFixtureA() == mBackSensorFixture || contact.Contact.GetFixtureB() == mBackSensorFixture))
 					{
 						Fixture otherSensor = contact.Contact.GetFixtureA() == mBackSensorFixture ? contact.Contact.GetFixtureB() : contact.Contact.GetFixtureA();
 

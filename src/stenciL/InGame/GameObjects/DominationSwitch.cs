@@ -63,8 +63,8 @@ namespace stenciL.InGame.GameObjects
                 int iVehicle = 0;
                 for (ContactEdge ce = mBody.GetContactList(); ce != null; ce = ce.Next)
                 {
-                    if (ce.Contact.GetFixtureA() == mFixture
-                        || ce.Contact.GetFixtureB() == mFixture)
+                    if (ce.Contact.IsTouching() && (ce.Contact.GetFixtureA() == mFixture
+                        || ce.Contact.GetFixtureB() == mFixture))
                     {
                         Fixture otherFixture = ce.Contact.GetFixtureA() == mFixture ? ce.Contact.GetFixtureB() : ce.Contact.GetFixtureA();
                         Vehicle otherVehicle = otherFixture.GetBody().GetUserData() as Vehicle;

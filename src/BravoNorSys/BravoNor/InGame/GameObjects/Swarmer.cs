@@ -287,6 +287,10 @@ namespace stenciL.InGame.GameObjects
                         Body.SetActive(false);
                     }
                 }
+                else
+                {
+                    mfDeactivateTimer = 0.0f;
+                }
 
             IsAwake = false;
             //check if awake

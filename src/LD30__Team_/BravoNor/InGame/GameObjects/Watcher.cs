@@ -26,6 +26,7 @@ namespace stenciL.InGame.GameObjects
         public Body Body;
 
         private Vehicle mTargetVehicle;
+        private Vehicle mRayVehicle;
 
         private float mfWarmUp;
 
@@ -95,6 +96,7 @@ namespace stenciL.InGame.GameObjects
 
             if (mTargetVehicle != null)
             {
+                IsAwake = true;
                 mLaserLoopSFXInstance.Play();
                 mLaserLoopSFXInstance.Volume = mGameInstance.GetVolumeAt(Position);
 
@@ -103,9 +105,15 @@ namespace stenciL.InGame.GameObjects
                 mfAngle = GameInstance.WrapAngle(mfAngle);
 
                 mbHasRayCollision = false;
+                mRayVehicle = null;
                 mfWarmUp += _fElapsedTime;
                 mvTarget = Body.Position * 20.0f + new Vector2((float)Math.Cos(mfAngle), (float)Math.Sin(mfAngle)) * sfMaxDistance;
                 mGameInstance.Physics.RayCast(RayCastCallback, Body.Position, mvTarget / 20.0f);
+                // the closest fixture stops the ray: only a vehicle with nothing before it is shot
+                if (mRayVehicle != null && mfWarmUp > sfWarmUpDuration)
+                {
+                    mRayVehicle.Damage(float.PositiveInfinity, false);
+                }
                 if (!mbHasRayCollision)
                 {
                     mfWarmUp = 0.0f;
@@ -128,15 +136,11 @@ namespace stenciL.InGame.GameObjects
                 return -1.0f;
             }
 
-            if (vehicle != null && mfWarmUp > sfWarmUpDuration)
-            {
-                vehicle.Damage(float.PositiveInfinity, false);
-            }
-
+            mRayVehicle = vehicle;
             mvRayCollide = Body.Position * 20.0f + (mvTarget - Body.Position * 20.0f) * fraction;
             mbHasRayCollision = true;
 
-            return 0.0f;
+            return fraction;
         }
 
         public override void DrawLevel()

@@ -123,6 +123,10 @@ namespace stenciL.InGame.GameObjects
 					if (mfDeactivateTimer >= sfDeactiveDelay)
 						mBody.SetActive(false);
 				}
+				else
+				{
+					mfDeactivateTimer = 0f;
+				}
 			}
 		}
 

@@ -103,6 +103,10 @@ namespace stenciL.InGame.GameObjects
 						mKinematicBody.SetActive(false);
 					}
 				}
+				else
+				{
+					mfDeactivateTimer = 0f;
+				}
 			}
 
 			if ((Path != null) && (mbIsMoving))
@@ -137,7 +141,7 @@ namespace stenciL.InGame.GameObjects
 					vecDist.Normalize();
 				}
 
-				mKinematicBody.Position += vecDist * sfSpeed * _fElapsedTime;
+				mKinematicBody.Position += vecDist * sfSpeed * fElapsedTime;
 
 				mvPosition = mKinematicBody.Position * 20f;
 			}

@@ -80,6 +80,9 @@ namespace stenciL.InGame.GameObjects {
                     mRockBody.SetActive(false);
                 }
             }
+            else {
+                mfDeactivateTimer = 0f;
+            }
 
             mfAngle = mRockBody.Rotation - (float)Math.PI / 4f;
         }
