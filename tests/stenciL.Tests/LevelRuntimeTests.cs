@@ -165,6 +165,32 @@ namespace stenciL.Tests
             }
         }
 
+        // Issue 18 find 3, the same fault in the vehicle's shock wave: it pushes the ball at the ball's centre and does not spin it.
+        [Fact]
+        public void ShockWavePushesTheBallWithoutSpinningIt()
+        {
+            using (GameDriver driver = new GameDriver())
+            {
+                GameInstance instance = new GameInstance(driver.Game, "Smashball/01", new Dictionary<int, int> { { 0, 0 } }, false);
+                instance.SetupGameMode(null, null);
+                Vehicle vehicle = instance.Players[0].Vehicle;
+                vehicle.Start();
+                Ball ball = instance.BallSpawners[0].Ball;
+                ball.Spawn(Vector2.Zero); // in the air at its spawner
+                ball.Update(0f);
+                Vector2 vStart = ball.Position;
+                float fStartAngle = ball.Light.Angle;
+                vehicle.Spawn(vStart - new Vector2(120f, 0f));
+                instance.Physics.Step(1f / 180f, 2, 1);
+                vehicle.EmitShockWave(1f, 0f);
+                instance.Physics.Step(1f / 180f, 2, 1);
+                ball.Update(1f / 180f);
+                Assert.True(ball.Position.X > vStart.X, "not pushed right: " + vStart + " -> " + ball.Position);
+                Assert.Equal(fStartAngle, ball.Light.Angle, 4);
+                instance.Stop();
+            }
+        }
+
         // as GameStateCampaignInGame: one player, pad one, the mode from the level, then Start
         private static GameInstance StartLevel(GameDriver _driver, string _strLevel)
         {

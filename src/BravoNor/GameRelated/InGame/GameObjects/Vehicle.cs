@@ -722,10 +722,10 @@ namespace stenciL.InGame.GameObjects
                 // Do Explode
                 float lfAngle = PhysicsComputeAngle();
                 Vector2 lVector1 = new Vector2(sfExplodeImpulse * (float)Math.Cos(lfAngle), sfExplodeImpulse * (float)Math.Sin(lfAngle));
-                mLeftWheelBody.ApplyLinearImpulse(lVector1, Vector2.Zero);
+                mLeftWheelBody.ApplyLinearImpulse(lVector1, mLeftWheelBody.GetWorldCenter());
                 lfAngle -= (float)Math.PI;
                 Vector2 lVector2 = new Vector2(sfExplodeImpulse * (float)Math.Cos(lfAngle), sfExplodeImpulse * (float)Math.Sin(lfAngle));
-                mRightWheelBody.ApplyLinearImpulse(lVector2, Vector2.Zero);
+                mRightWheelBody.ApplyLinearImpulse(lVector2, mRightWheelBody.GetWorldCenter());
 
                 mDamageEmitter.SpawnParticles(Position, siDamageParticleCount);
                 mGameInstance.Camera.Shake(sfShockWaveAnimationDuration);
@@ -789,7 +789,7 @@ namespace stenciL.InGame.GameObjects
                                 {
                                     lOtherObject.Damage(_fDamage, false);
                                 }
-                                lOtherBody.ApplyLinearImpulse(lVector, Vector2.Zero);
+                                lOtherBody.ApplyLinearImpulse(lVector, lOtherBody.GetWorldCenter());
                             }
                         }
                     }

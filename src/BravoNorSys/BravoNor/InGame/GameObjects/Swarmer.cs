@@ -244,7 +244,7 @@ namespace stenciL.InGame.GameObjects
                             fForceMagnitude * (float)Math.Sin(fAngle));
                         if (otherObject.ApplyShockwave(this))
                         {
-                            other.ApplyLinearImpulse(vForce, Vector2.Zero);
+                            other.ApplyLinearImpulse(vForce, other.GetWorldCenter());
                         }
 
                 
@@ -317,12 +317,12 @@ namespace stenciL.InGame.GameObjects
                 if (mTargetVehicle.Position.X < Position.X)
                 {
                     Body.ApplyAngularImpulse(-1.5f * _fElapsedTime);
-                    Body.ApplyLinearImpulse(new Vector2(-0.5f * _fElapsedTime, 0.0f), Vector2.Zero);
+                    Body.ApplyLinearImpulse(new Vector2(-0.5f * _fElapsedTime, 0.0f), Body.GetWorldCenter());
                 }
                 else if (mTargetVehicle.Position.X > Position.X)
                 {
                     Body.ApplyAngularImpulse(1.5f * _fElapsedTime);
-                    Body.ApplyLinearImpulse(new Vector2(0.5f * _fElapsedTime, 0.0f), Vector2.Zero);
+                    Body.ApplyLinearImpulse(new Vector2(0.5f * _fElapsedTime, 0.0f), Body.GetWorldCenter());
                 }
 
                 mfShockwaveTimer -= _fElapsedTime;
