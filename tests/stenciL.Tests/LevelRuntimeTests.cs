@@ -25,10 +25,9 @@ namespace stenciL.Tests
         {
             using (GameDriver driver = new GameDriver())
             {
-                GameInstance instance = new GameInstance(driver.Game, _strLevel, new Dictionary<int, int> { { 0, 0 } }, false);
+                GameInstance instance = SetUpLevel(driver, _strLevel);
                 try
                 {
-                    instance.SetupGameMode(null, null);
 
                     Assert.IsType(_modeType, instance.GameMode);
                     Assert.Equal(_iSpawnPoints, instance.SpawnPoints.Count);
@@ -125,8 +124,7 @@ namespace stenciL.Tests
         {
             using (GameDriver driver = new GameDriver())
             {
-                GameInstance instance = new GameInstance(driver.Game, "Spot/01", new Dictionary<int, int> { { 0, 0 } }, false);
-                instance.SetupGameMode(null, null);
+                GameInstance instance = SetUpLevel(driver, "Spot/01");
                 Vehicle vehicle = instance.Players[0].Vehicle;
                 instance.Spots.RemoveRange(1, 2);
                 instance.GameMode.Update(1f / 60f); // activates the only spot
@@ -147,8 +145,7 @@ namespace stenciL.Tests
                 Assert.True(spot.IsActive);
                 instance.Stop();
 
-                instance = new GameInstance(driver.Game, "CreditsPlayground", new Dictionary<int, int> { { 0, 0 } }, false);
-                instance.SetupGameMode(null, null);
+                instance = SetUpLevel(driver, "CreditsPlayground");
                 vehicle = instance.Players[0].Vehicle;
                 vehicle.Start(); // as GameInstance.Start does, without the physics thread
                 Vector2 vFrontBar = instance.CrusherBar.Position + new Vector2(0f, 675f); // the bottom bar, at 1.25 half screens
@@ -171,8 +168,7 @@ namespace stenciL.Tests
         {
             using (GameDriver driver = new GameDriver())
             {
-                GameInstance instance = new GameInstance(driver.Game, "Smashball/01", new Dictionary<int, int> { { 0, 0 } }, false);
-                instance.SetupGameMode(null, null);
+                GameInstance instance = SetUpLevel(driver, "Smashball/01");
                 Vehicle vehicle = instance.Players[0].Vehicle;
                 vehicle.Start();
                 Ball ball = instance.BallSpawners[0].Ball;
@@ -191,11 +187,18 @@ namespace stenciL.Tests
             }
         }
 
-        // as GameStateCampaignInGame: one player, pad one, the mode from the level, then Start
-        private static GameInstance StartLevel(GameDriver _driver, string _strLevel)
+        // as GameStateCampaignInGame: one player, pad one, the mode from the level
+        private static GameInstance SetUpLevel(GameDriver _driver, string _strLevel)
         {
             GameInstance instance = new GameInstance(_driver.Game, _strLevel, new Dictionary<int, int> { { 0, 0 } }, false);
             instance.SetupGameMode(null, null);
+            return instance;
+        }
+
+        // set up as above, then Start
+        private static GameInstance StartLevel(GameDriver _driver, string _strLevel)
+        {
+            GameInstance instance = SetUpLevel(_driver, _strLevel);
             instance.Start();
             return instance;
         }
