@@ -47,7 +47,7 @@ namespace stenciL
 
         public bool Update(float _fElapsedTime, int _iIndex)
         {
-            if (mFadeAnim.Direction == AnimationDirection.In && mFadeAnim.Time < mFadeAnim.Duration)
+            if (mFadeAnim.Direction == AnimationDirection.Forward && mFadeAnim.Time < mFadeAnim.Duration)
             {
                 mFadeAnim.Update(_fElapsedTime);
             }
@@ -57,7 +57,7 @@ namespace stenciL
             }
             else
             {
-                mFadeAnim.Direction = AnimationDirection.Out;
+                mFadeAnim.Direction = AnimationDirection.Backward;
                 mFadeAnim.Update(_fElapsedTime);
                 if (mFadeAnim.Time <= 0.0f)
                 {

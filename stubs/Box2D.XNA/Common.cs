@@ -8,9 +8,6 @@ namespace Box2D.XNA
         Static = 0,
         Kinematic = 1,
         Dynamic = 2,
-        b2_staticBody = Static,
-        b2_kinematicBody = Kinematic,
-        b2_dynamicBody = Dynamic,
     }
 
     public class BodyDef

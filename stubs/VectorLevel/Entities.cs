@@ -9,9 +9,7 @@ namespace VectorLevel.Entities
         GROUP,
         MARKER,
         PATH,
-        TEXT,
-        // The game tests group entities with both spellings
-        Group = GROUP
+        TEXT
     }
 
     public abstract class Entity

@@ -30,7 +30,7 @@ namespace stenciL.InGame.GameObjects
 
             mstrGroupToNotify = "";
 
-            if (_marker.Parent.Type == EntityType.Group)
+            if (_marker.Parent.Type == EntityType.GROUP)
             {
                 mstrGroupToNotify = _marker.Parent.Name;
             }

@@ -35,7 +35,7 @@ namespace stenciL.InGame.GameObjects
 
             BodyDef bodyDef = new BodyDef();
             bodyDef.position = mvPosition / 20.0f;
-            bodyDef.type = BodyType.b2_staticBody;
+            bodyDef.type = BodyType.Static;
 
             mBody = mGameInstance.Physics.CreateBody(bodyDef);
 

@@ -40,7 +40,7 @@ namespace stenciL.InGame.GameObjects
 
             mbIsGoingClockwise = _bIsGoingClockwise;
 
-            if (_marker.Parent.Type == EntityType.Group)
+            if (_marker.Parent.Type == EntityType.GROUP)
             {
                 mGameInstance.SubscribeToGroup(_marker.Parent.Name, this);
             }

@@ -41,7 +41,7 @@ namespace stenciL.InGame.GameObjects
             mDoorOpenSFX = mGameInstance.Content.Load<SoundEffect>("Sounds/InGame/DoorOpen");
 
             // If the doors groups parent is group, subscribe it to the group
-            if (_marker.Parent.Type == EntityType.Group)
+            if (_marker.Parent.Type == EntityType.GROUP)
             {
                 mGameInstance.SubscribeToGroup(_marker.Parent.Name, this);
             }

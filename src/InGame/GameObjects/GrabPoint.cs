@@ -30,7 +30,7 @@ namespace stenciL.InGame.GameObjects
 			mbIsMoving = true;
 			mbIsGoingClockwise = _bIsGoingClockwise;
 
-			if (_marker.Parent.Type == EntityType.Group)
+			if (_marker.Parent.Type == EntityType.GROUP)
 				mGameInstance.SubscribeToGroup(_marker.Parent.Name, this);
 
 			Vector2 vecHalfSize = new Vector2(mGrabPointTex.Width / 2f, mGrabPointTex.Height / 2f);

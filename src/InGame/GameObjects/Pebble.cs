@@ -23,7 +23,7 @@ namespace stenciL.InGame.GameObjects
             BodyDef bodyDef = new BodyDef();
             bodyDef.position = (Marker.Position + vOffset2) / 20.0f;
             bodyDef.angle = Marker.Angle;
-            bodyDef.type = BodyType.b2_dynamicBody;
+            bodyDef.type = BodyType.Dynamic;
             bodyDef.userData = this;
             bodyDef.angularDamping = 0.8f;
 

@@ -26,7 +26,7 @@ namespace stenciL.InGame.GameObjects
             IsOn = false;
 
             mstrGroupToNotify = "";
-            if (_marker.Parent.Type == EntityType.Group)
+            if (_marker.Parent.Type == EntityType.GROUP)
                 mstrGroupToNotify = _marker.Parent.Name;
 
 

@@ -106,7 +106,7 @@ namespace stenciL.InGame.GameObjects
         {
             BodyDef myBodyDef = new BodyDef();
             myBodyDef.position = (_vPosition + new Vector2(mSmasherSleepingTex.Width / 2.0f, mSmasherSleepingTex.Height / 2.0f)) / 20.0f;
-            myBodyDef.type = BodyType.b2_dynamicBody;
+            myBodyDef.type = BodyType.Dynamic;
             myBodyDef.userData = this;
             myBodyDef.angularDamping = 50.0f;
 

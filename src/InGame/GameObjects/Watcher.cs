@@ -49,7 +49,7 @@ namespace stenciL.InGame.GameObjects
 
             BodyDef ballBodyDef = new BodyDef();
             ballBodyDef.position = (Marker.Position + new Vector2(mWatcherSleepingTex.Width / 2.0f, mWatcherSleepingTex.Height / 2.0f)) / 20.0f;
-            ballBodyDef.type = BodyType.b2_staticBody;
+            ballBodyDef.type = BodyType.Static;
             ballBodyDef.userData = this;
 
             Body = mGameInstance.Physics.CreateBody(ballBodyDef);

@@ -8,9 +8,7 @@ namespace NuclearWinter.Animation
     {
         Forward,
         Backward,
-        Stop,
-        In = Forward,
-        Out = Backward
+        Stop
     }
 
     public enum AnimationLoop
