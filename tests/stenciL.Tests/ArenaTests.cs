@@ -8,7 +8,7 @@ using Xunit;
 
 namespace stenciL.Tests
 {
-    // Single arena matches (issue 10 jobs 2 and 3), played from the main menu with pad one only.
+    // Single arena matches, played from the main menu with pad one only.
     public class ArenaTests
     {
         // Frames are slow under Xvfb and the game catches up with several updates a frame, so play goes by real time.

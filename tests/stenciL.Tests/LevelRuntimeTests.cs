@@ -13,7 +13,7 @@ namespace stenciL.Tests
     // for pad one alone (as the campaign does), stepped with the game's pad input.
     public class LevelRuntimeTests
     {
-        // Issue 5: the level's markers become its spawn points, spots, ball spawners, checkpoints and stars, its Level paths
+        // The level's markers become its spawn points, spots, ball spawners, checkpoints and stars, its Level paths
         // solid blocks, and SetupGameMode picks the mode from what the level holds.
         [Theory]
         [InlineData("Spot/01", typeof(SpotArenaMode), 4, 3, 0, 0, 0)]
@@ -53,7 +53,7 @@ namespace stenciL.Tests
             }
         }
 
-        // Issue 4: the vehicle spawned by the arena mode falls on the floor, stays on it, and drives right while Right is held.
+        // The vehicle spawned by the arena mode falls on the floor, stays on it, and drives right while Right is held.
         [Fact]
         public void VehicleDroppedOnTheFloorComesToRestAndDrivesRight()
         {
@@ -85,7 +85,7 @@ namespace stenciL.Tests
             }
         }
 
-        // Issue 4: driving right from the start checkpoint into the level's hazard kills the vehicle there:
+        // Driving right from the start checkpoint into the level's hazard kills the vehicle there:
         // the row of four mines (30 damage each) on Campaign/01, the spikes on Campaign/05.
         [Theory]
         [InlineData("Campaign/01", 1260f, 1440f)]
@@ -116,7 +116,7 @@ namespace stenciL.Tests
             }
         }
 
-        // Issue 17 find 7, issue 18 finds 6 and 14: a spot and the crusher bar act on a vehicle whose wheel touches them, not on one
+        // A spot and the crusher bar act on a vehicle whose wheel touches them, not on one
         // whose wheel is only within their bounding box (the wheel's centre 17 px out from the spot's corner, 23 px above the bar);
         // a Spot level with a single spot activates it again once it is picked up.
         [Fact]
@@ -162,7 +162,7 @@ namespace stenciL.Tests
             }
         }
 
-        // Issue 18 find 3, the same fault in the vehicle's shock wave: it pushes the ball at the ball's centre and does not spin it.
+        // The vehicle's shock wave pushes the ball at the ball's centre and does not spin it.
         [Fact]
         public void ShockWavePushesTheBallWithoutSpinningIt()
         {

@@ -78,7 +78,7 @@ namespace stenciL.Tests
             }
         }
 
-        // Issue 3: the main menu reads Down without auto-repeat, so a key held for a second moves the cursor by one entry.
+        // The main menu reads Down without auto-repeat, so a key held for a second moves the cursor by one entry.
         [Fact]
         public void HeldDownMovesTheCursorOnceOntoControlsWhereStartGoesBack()
         {

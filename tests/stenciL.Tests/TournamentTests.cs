@@ -6,7 +6,7 @@ using Xunit;
 
 namespace stenciL.Tests
 {
-    // Tournaments (issue 10 job 4): the trial check on the entry, rounds counted, the podium, the level choice per LevelSelectMode.
+    // Tournaments: the trial check on the entry, rounds counted, the podium, the level choice per LevelSelectMode.
     public class TournamentTests
     {
         // main menu, Play, then its second entry: Tournament
