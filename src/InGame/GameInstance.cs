@@ -831,24 +831,24 @@ namespace stenciL.InGame
                         {
                             if (e.Type == EntityType.PATH)
                             {
-                                float fDPS = 0f;
-                                float fBulletSlowDownRatio = 0.5f;
-                                string strSoundTag = "Water";
-                                bool bCanCarry = true;
+                                float fDamageQty = 0f;
+                                float fDamageInterval = 0.5f;
+                                string strLook = "Water";
+                                bool bHasBubble = true;
                                 switch (_marker.MarkerType)
                                 {
                                     case "RadioactiveFluid":
-                                        fDPS = 5f;
-                                        strSoundTag = "Radioactive";
+                                        fDamageQty = 5f;
+                                        strLook = "Radioactive";
                                         break;
                                     case "AcidFluid":
-                                        fDPS = float.PositiveInfinity;
-                                        fBulletSlowDownRatio = 0.01f;
-                                        strSoundTag = "Acid";
-                                        bCanCarry = false;
+                                        fDamageQty = float.PositiveInfinity;
+                                        fDamageInterval = 0.01f;
+                                        strLook = "Acid";
+                                        bHasBubble = false;
                                         break;
                                 }
-                                FluidBox pFluidBox = new FluidBox(this, e as Path, fDPS, fBulletSlowDownRatio, strSoundTag, bCanCarry);
+                                FluidBox pFluidBox = new FluidBox(this, e as Path, fDamageQty, fDamageInterval, strLook, bHasBubble);
                                 mlGameObjects.Add(pFluidBox);
                                 break;
                             }
