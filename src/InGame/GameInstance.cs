@@ -228,8 +228,8 @@ namespace stenciL.InGame
             GearsFillTex = Content.Load<Texture2D>("Sprites/InGame/Level/GearsFill");
             GearsStrokeTex = Content.Load<Texture2D>("Sprites/InGame/Level/GearsStroke");
             mDefaultGamerPicture = Content.Load<Texture2D>("Sprites/DefaultGamerPicture");
-            TeamSymbolTexs = new Texture2D[4];
-            for (int i = 0; i < 4; ++i)
+            TeamSymbolTexs = new Texture2D[stenciL.MaxTeams];
+            for (int i = 0; i < stenciL.MaxTeams; ++i)
             {
                 TeamSymbolTexs[i] = Content.Load<Texture2D>("Sprites/Menu/SymbolTeam" + (i + 1).ToString());
             }
@@ -275,7 +275,7 @@ namespace stenciL.InGame
             if (_aPlayerTeams == null)
             {
                 _aPlayerTeams = new Dictionary<int, int>();
-                for (int i = 0; i < 4; ++i)
+                for (int i = 0; i < stenciL.MaxPlayers; ++i)
                 {
                     _aPlayerTeams[i] = i;
                 }
@@ -832,7 +832,7 @@ namespace stenciL.InGame
                             if (e.Type == EntityType.PATH)
                             {
                                 float fDamageQty = 0f;
-                                float fDamageInterval = 0.5f;
+                                float fDamageInterval = FluidBox.sfDamageInterval;
                                 string strLook = "Water";
                                 bool bHasBubble = true;
                                 switch (_marker.MarkerType)
@@ -1227,7 +1227,7 @@ namespace stenciL.InGame
 
             float fElapsedTime = (float)_threadArgs;
             bool bIsDone = false;
-            float fElapsedTimeInc = fElapsedTime / 3f;
+            float fElapsedTimeInc = fElapsedTime / PhysicsIterations;
             while (!bIsDone)
             {
                 mNeedsPhysicsEvent.WaitOne();

@@ -60,7 +60,7 @@ namespace stenciL.InGame
 
         public void CreateBody()
 		{
-            Block.CreateBody(mGameInstance.Physics, 20, 1f, 0);
+            Block.CreateBody(mGameInstance.Physics, GameInstance.PhysicsRatio, 1f, 0);
 		}
 
         public void DrawFill()
