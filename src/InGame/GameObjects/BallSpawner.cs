@@ -28,7 +28,7 @@ namespace stenciL.InGame.GameObjects
             IsAvailable = false;
 
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = (Marker.Position + new Vector2(mBallSpawnerTex.Width / 2f, mBallSpawnerTex.Height / 2f)) / 20f;
+            bodyDef.position = (Marker.Position + new Vector2(mBallSpawnerTex.Width / 2f, mBallSpawnerTex.Height / 2f)) / GameInstance.PhysicsRatio;
             bodyDef.type = BodyType.Static;
             mBody = mGameInstance.Physics.CreateBody(bodyDef);
 

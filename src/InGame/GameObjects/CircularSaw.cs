@@ -51,7 +51,7 @@ namespace stenciL.InGame.GameObjects
             mvPosition = Marker.Position + lvRotatedHalfSize;
 
             BodyDef lBodyDef = new BodyDef();
-            lBodyDef.position = mvPosition / 20.0f;
+            lBodyDef.position = mvPosition / GameInstance.PhysicsRatio;
             lBodyDef.angle = Marker.Angle;
             lBodyDef.type = BodyType.Static;
             lBodyDef.userData = this;
@@ -72,7 +72,7 @@ namespace stenciL.InGame.GameObjects
 
                 foreach (Vector2 lvVertex in Path.MeshVertices)
                 {
-                    float fDistanceSq = (mBody.Position - lvVertex / 20.0f).Length();
+                    float fDistanceSq = (mBody.Position - lvVertex / GameInstance.PhysicsRatio).Length();
                     if (fDistanceSq < fClosestDistanceSq)
                     {
                         fClosestDistanceSq = fDistanceSq;
@@ -132,7 +132,7 @@ namespace stenciL.InGame.GameObjects
             // Apply movement along path
             if (Path != null && mbIsMoving)
             {
-                Vector2 lvDesiredPathPos = Path.MeshVertices[miCurrentPathVertex] / 20.0f;
+                Vector2 lvDesiredPathPos = Path.MeshVertices[miCurrentPathVertex] / GameInstance.PhysicsRatio;
                 Vector2 lvDirection = lvDesiredPathPos - mBody.Position;
                 Vector2 lvNormalDirection = lvDirection;
                 lvNormalDirection.Normalize();
@@ -160,7 +160,7 @@ namespace stenciL.InGame.GameObjects
                         }
                     }
 
-                    lvDesiredPathPos = Path.MeshVertices[miCurrentPathVertex] / 20.0f;
+                    lvDesiredPathPos = Path.MeshVertices[miCurrentPathVertex] / GameInstance.PhysicsRatio;
                     lvDirection = lvDesiredPathPos - mBody.Position;
                     lvNormalDirection = lvDirection;
                     lvNormalDirection.Normalize();
@@ -168,7 +168,7 @@ namespace stenciL.InGame.GameObjects
 
                 mBody.Position += lvNormalDirection * sfSpeed * fTimeLeft;
 
-                mvPosition = mBody.Position * 20.0f;
+                mvPosition = mBody.Position * GameInstance.PhysicsRatio;
             }
 
             // Damage calc

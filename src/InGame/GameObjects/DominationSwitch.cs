@@ -40,13 +40,13 @@ namespace stenciL.InGame.GameObjects
             maColorTexs[3] = _gameInstance.Content.Load<Texture2D>("Sprites/InGame/YellowDominationSwitch");
 
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = (Marker.Position + new Vector2(mDisabledSwitchTex.Width / 2f, mDisabledSwitchTex.Height / 2f)) / 20f;
+            bodyDef.position = (Marker.Position + new Vector2(mDisabledSwitchTex.Width / 2f, mDisabledSwitchTex.Height / 2f)) / GameInstance.PhysicsRatio;
             bodyDef.type = BodyType.Static;
             mBody = mGameInstance.Physics.CreateBody(bodyDef);
 
             FixtureDef fixtureDef = new FixtureDef();
             PolygonShape polygonShape = new PolygonShape();
-            polygonShape.SetAsBox(mDisabledSwitchTex.Width / 2f / 20f, mDisabledSwitchTex.Height / 2f / 20f);
+            polygonShape.SetAsBox(mDisabledSwitchTex.Width / 2f / GameInstance.PhysicsRatio, mDisabledSwitchTex.Height / 2f / GameInstance.PhysicsRatio);
             fixtureDef.shape = polygonShape;
             fixtureDef.isSensor = true;
             mFixture = mBody.CreateFixture(fixtureDef);
@@ -147,7 +147,7 @@ namespace stenciL.InGame.GameObjects
 
         public Vector2 Position
         {
-            get { return mBody.Position * 20; }
+            get { return mBody.Position * GameInstance.PhysicsRatio; }
         }
 
         public int ActiveTeam

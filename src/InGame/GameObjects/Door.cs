@@ -62,19 +62,19 @@ namespace stenciL.InGame.GameObjects
             //Construct bodies
             Vector2 max = new Vector2(0, -250f) / 2f;
             Vector2 maxTrans = Vector2.Transform(max, Matrix.CreateRotationZ(Marker.Angle));
-            def.position = (Position + maxTrans) / 20.0f;
+            def.position = (Position + maxTrans) / GameInstance.PhysicsRatio;
             mTopBody = mGameInstance.Physics.CreateBody(def);
 
             //Construct bodies
             Vector2 min = new Vector2(0, 250f) / 2f;
             Vector2 minTrans = Vector2.Transform(min, Matrix.CreateRotationZ(Marker.Angle));
-            def.position = (Position + minTrans) / 20.0f;
+            def.position = (Position + minTrans) / GameInstance.PhysicsRatio;
             mBottomBody = mGameInstance.Physics.CreateBody(def);
 
             //Construct FixtureDef
             FixtureDef fixture = new FixtureDef();
             PolygonShape PBox = new PolygonShape();
-            PBox.SetAsBox(2.625f, 250f / 2 / 20);
+            PBox.SetAsBox(2.625f, 250f / 2 / GameInstance.PhysicsRatio);
             fixture.shape = PBox;
 
             mTopBody.CreateFixture(fixture);
@@ -90,15 +90,15 @@ namespace stenciL.InGame.GameObjects
                 Vector2 max = new Vector2(0, -125f) - (new Vector2(0, mOpenAnimation.CurrentValue));
                 Vector2 maxTrans = Vector2.Transform(max, Matrix.CreateRotationZ(Marker.Angle));
 
-                mTopBody.Position = (Position + maxTrans) / 20.0f;
+                mTopBody.Position = (Position + maxTrans) / GameInstance.PhysicsRatio;
 
                 Vector2 min = new Vector2(0, 125f) + (new Vector2(0, mOpenAnimation.CurrentValue));
                 Vector2 minTrans = Vector2.Transform(min, Matrix.CreateRotationZ(Marker.Angle));
 
-                mBottomBody.Position = (Position + minTrans) / 20.0f;
+                mBottomBody.Position = (Position + minTrans) / GameInstance.PhysicsRatio;
 
-                mvTopPosition = mTopBody.Position * 20;
-                mvBottomPosition = mBottomBody.Position * 20;
+                mvTopPosition = mTopBody.Position * GameInstance.PhysicsRatio;
+                mvBottomPosition = mBottomBody.Position * GameInstance.PhysicsRatio;
             }
         }
 

@@ -44,7 +44,7 @@ namespace stenciL.InGame.GameObjects
 			mfAngle = Marker.Angle;
 
 			BodyDef bdef = new BodyDef();
-			bdef.position = mvPosition / 20f;
+			bdef.position = mvPosition / GameInstance.PhysicsRatio;
 			bdef.angle = mfAngle;
 			bdef.type = BodyType.Static;
 			bdef.fixedRotation = bIsLight;
@@ -103,7 +103,7 @@ namespace stenciL.InGame.GameObjects
 
 				mBody.ApplyForce(new Vector2(0f, -600f), mBody.GetWorldCenter());
 
-				mvPosition = mBody.Position * 20f;
+				mvPosition = mBody.Position * GameInstance.PhysicsRatio;
 				mfAngle = mBody.Rotation;
 			}
 

@@ -38,14 +38,14 @@ namespace stenciL.InGame.GameObjects
 			mvPosition = Marker.Position + vecHalfSizeRotated;
 
 			BodyDef bdef = new BodyDef();
-			bdef.position = mvPosition / 20f;
+			bdef.position = mvPosition / GameInstance.PhysicsRatio;
 			bdef.angle = Marker.Angle;
 			bdef.type = BodyType.Kinematic; bdef.userData = this;
 			bdef.active = false;
 			mKinematicBody = mGameInstance.Physics.CreateBody(bdef);
 
 			BodyDef bdef2 = new BodyDef();
-			bdef2.position = mvPosition / 20f;
+			bdef2.position = mvPosition / GameInstance.PhysicsRatio;
 			bdef2.angle = Marker.Angle;
 			bdef2.type = BodyType.Dynamic;
 			bdef2.userData = this;
@@ -60,7 +60,7 @@ namespace stenciL.InGame.GameObjects
 			mDynamicBody.CreateFixture(fdef);
 
 			DistanceJointDef jdef = new DistanceJointDef();
-			jdef.Initialize(mKinematicBody, mDynamicBody, new Vector2(mvPosition.X, mvPosition.Y) / 20f, new Vector2(mvPosition.X, mvPosition.Y) / 20f);
+			jdef.Initialize(mKinematicBody, mDynamicBody, new Vector2(mvPosition.X, mvPosition.Y) / GameInstance.PhysicsRatio, new Vector2(mvPosition.X, mvPosition.Y) / GameInstance.PhysicsRatio);
 			mJoint = mGameInstance.Physics.CreateJoint(jdef);
 
 			if (Path != null)
@@ -69,7 +69,7 @@ namespace stenciL.InGame.GameObjects
 				int iCounter = 0;
 				foreach (Vector2 mv in Path.MeshVertices)
 				{
-					float fDist = (mKinematicBody.Position - mv / 20f).Length();
+					float fDist = (mKinematicBody.Position - mv / GameInstance.PhysicsRatio).Length();
 					if (fDist < fMinimumDistance)
 					{
 						fMinimumDistance = fDist;
@@ -111,7 +111,7 @@ namespace stenciL.InGame.GameObjects
 
 			if ((Path != null) && (mbIsMoving))
 			{
-				Vector2 vecNextWaypoint = Path.MeshVertices[miCurrentPathVertex] / 20f;
+				Vector2 vecNextWaypoint = Path.MeshVertices[miCurrentPathVertex] / GameInstance.PhysicsRatio;
 				Vector2 vecRelDist = vecNextWaypoint - mKinematicBody.Position;
 				Vector2 vecDist = vecRelDist;
 				vecDist.Normalize();
@@ -135,7 +135,7 @@ namespace stenciL.InGame.GameObjects
 							miCurrentPathVertex = Path.MeshVertices.Length - 1;
 					}
 
-					vecNextWaypoint = Path.MeshVertices[miCurrentPathVertex] / 20f;
+					vecNextWaypoint = Path.MeshVertices[miCurrentPathVertex] / GameInstance.PhysicsRatio;
 					vecRelDist = vecNextWaypoint - mKinematicBody.Position;
 					vecDist = vecRelDist;
 					vecDist.Normalize();
@@ -143,7 +143,7 @@ namespace stenciL.InGame.GameObjects
 
 				mKinematicBody.Position += vecDist * sfSpeed * fElapsedTime;
 
-				mvPosition = mKinematicBody.Position * 20f;
+				mvPosition = mKinematicBody.Position * GameInstance.PhysicsRatio;
 			}
 		}
 

@@ -23,7 +23,7 @@ namespace stenciL.InGame.GameObjects
 			mvPosition = Marker.Position + tWorldOffset;
 
 			BodyDef bodyDef = new BodyDef();
-			bodyDef.position = mvPosition / 20f;
+			bodyDef.position = mvPosition / GameInstance.PhysicsRatio;
 			bodyDef.angle = Marker.Angle;
 			bodyDef.type = BodyType.Dynamic;
 			mBody = mGameInstance.Physics.CreateBody(bodyDef);
@@ -48,7 +48,7 @@ namespace stenciL.InGame.GameObjects
 
 			// Join
 			RevoluteJointDef jointDef = new RevoluteJointDef();
-			jointDef.Initialize(mGameInstance.StaticBody, mBody, mvPosition / 20f);
+			jointDef.Initialize(mGameInstance.StaticBody, mBody, mvPosition / GameInstance.PhysicsRatio);
 			mJoint = mGameInstance.Physics.CreateJoint(jointDef);
 		}
 

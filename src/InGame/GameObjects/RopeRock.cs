@@ -38,7 +38,7 @@ namespace stenciL.InGame.GameObjects {
             // Physics part
             #region Body creation
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = new Vector2(mvPosition.X, mvPosition.Y + mRopeRockTex.Height / 2f - 30f - 20f) / 20f;
+            bodyDef.position = new Vector2(mvPosition.X, mvPosition.Y + mRopeRockTex.Height / 2f - 30f - 20f) / GameInstance.PhysicsRatio;
             bodyDef.angle = Marker.Angle + (float)Math.PI / 4f;
             bodyDef.type = BodyType.Dynamic;
             bodyDef.userData = this;
@@ -57,7 +57,7 @@ namespace stenciL.InGame.GameObjects {
             mRockBody.CreateFixture(rockFixtureDef);
 
             RevoluteJointDef rockPivotJointDef = new RevoluteJointDef();
-            rockPivotJointDef.Initialize(mGameInstance.StaticBody, mRockBody, new Vector2(mvPosition.X, mvPosition.Y - mRopeRockTex.Height / 2f) / 20f);
+            rockPivotJointDef.Initialize(mGameInstance.StaticBody, mRockBody, new Vector2(mvPosition.X, mvPosition.Y - mRopeRockTex.Height / 2f) / GameInstance.PhysicsRatio);
 
             mJoint = mGameInstance.Physics.CreateJoint(rockPivotJointDef);
             #endregion
