@@ -170,7 +170,7 @@ namespace stenciL.InGame.GameObjects
 
                         if (overlappingBody.Position.Y < (mAABB.lowerBound.Y + 100.0f) / GameInstance.PhysicsRatio)
                         {
-                            int iIndex = Math.Max(0, Math.Min(miPartCount, (int)((overlappingBody.Position.X * GameInstance.PhysicsRatio - (float)mAABB.lowerBound.X) / (mAABB.upperBound.X - mAABB.lowerBound.X) * (float)miPartCount)));
+                            int iIndex = Math.Max(0, Math.Min(miPartCount, (int)((overlappingBody.Position.X * GameInstance.PhysicsRatio - mAABB.lowerBound.X) / (mAABB.upperBound.X - mAABB.lowerBound.X) * miPartCount)));
                             float fLinearSpeed = Math.Max(0.0f, overlappingBody.GetLinearVelocity().Length());
 
                             maVertexForces[iIndex] += fLinearSpeed;

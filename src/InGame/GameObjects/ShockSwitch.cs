@@ -34,7 +34,7 @@ namespace stenciL.InGame.GameObjects
             mShockSwitchOnTex = mGameInstance.Content.Load<Texture2D>("Sprites/InGame/ShockSwitchOn");
             mSFX = mGameInstance.Content.Load<SoundEffect>("Sounds/InGame/InfoBoardOn");
 
-            Vector2 vMarkerOffset = new Vector2( (float)mShockSwitchOffTex.Width / 2f, (float)mShockSwitchOffTex.Height / 2f);
+            Vector2 vMarkerOffset = new Vector2( mShockSwitchOffTex.Width / 2f, mShockSwitchOffTex.Height / 2f);
             Vector2 vRotatedOffset = Vector2.Transform(vMarkerOffset, Matrix.CreateRotationZ(Marker.Angle));
             mvPosition = Marker.Position + vRotatedOffset;
         }

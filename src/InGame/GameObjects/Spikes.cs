@@ -64,7 +64,7 @@ namespace stenciL.InGame.GameObjects
             PolygonShape polygonShape = new PolygonShape();
 
             // The two 25.0f's are here to help collisions for the sides, making them a bit thiner
-            polygonShape.SetAsBox((mSpikesTex.Width / 2.0f - 25.0f) / GameInstance.PhysicsRatio, (float)(mSpikesTex.Height / 2.0f) / 2.0f / GameInstance.PhysicsRatio, new Vector2(0.0f, 0.0f), 0.0f);
+            polygonShape.SetAsBox((mSpikesTex.Width / 2.0f - 25.0f) / GameInstance.PhysicsRatio, (mSpikesTex.Height / 2.0f) / 2.0f / GameInstance.PhysicsRatio, new Vector2(0.0f, 0.0f), 0.0f);
             fixtureDef.shape = polygonShape;
             fixtureDef.isSensor = true;
 

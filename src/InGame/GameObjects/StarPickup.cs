@@ -94,7 +94,7 @@ namespace stenciL.InGame.GameObjects
 			float fScale = 1f;
 			if (mbCollected)
 			{
-				cTint = new Color(1f, 1f, 1f) * (float)Math.Max(0, 1 - mfFadeOutTime * 5f);
+				cTint = new Color(1f, 1f, 1f) * Math.Max(0, 1 - mfFadeOutTime * 5f);
 				fScale = 1 + mfFadeOutTime * 10f;
 			}
 
