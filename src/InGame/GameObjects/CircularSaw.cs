@@ -67,15 +67,15 @@ namespace stenciL.InGame.GameObjects
             // Who is the current path vertex
             if (Path != null && mbIsMoving)
             {
-                float fClosestDistanceSq = float.PositiveInfinity;
+                float fClosestDistance = float.PositiveInfinity;
                 int iIndex = 0;
 
                 foreach (Vector2 lvVertex in Path.MeshVertices)
                 {
-                    float fDistanceSq = (mBody.Position - lvVertex / GameInstance.PhysicsRatio).Length();
-                    if (fDistanceSq < fClosestDistanceSq)
+                    float fDistance = (mBody.Position - lvVertex / GameInstance.PhysicsRatio).Length();
+                    if (fDistance < fClosestDistance)
                     {
-                        fClosestDistanceSq = fDistanceSq;
+                        fClosestDistance = fDistance;
                         miCurrentPathVertex = iIndex;
                     }
 
