@@ -18,8 +18,8 @@ namespace stenciL.InGame.GameObjects
         SoundEffect mSFX;
 
         string mstrGroupToNotify;
-        Texture2D mShockSwitchOffTex;
-        Texture2D mShockSwitchOnTex;
+        Texture2D mBallSwitchOffTex;
+        Texture2D mBallSwitchOnTex;
 
         Vector2 mvPosition;
 
@@ -35,12 +35,12 @@ namespace stenciL.InGame.GameObjects
                 mstrGroupToNotify = _marker.Parent.Name;
             }
 
-            mShockSwitchOffTex = mGameInstance.Content.Load<Texture2D>("Sprites/InGame/BallSwitchOff");
-            mShockSwitchOnTex = mGameInstance.Content.Load<Texture2D>("Sprites/InGame/BallSwitchOn");
+            mBallSwitchOffTex = mGameInstance.Content.Load<Texture2D>("Sprites/InGame/BallSwitchOff");
+            mBallSwitchOnTex = mGameInstance.Content.Load<Texture2D>("Sprites/InGame/BallSwitchOn");
 
             mSFX = mGameInstance.Content.Load<SoundEffect>("Sounds/InGame/InfoBoardOn");
 
-            Vector2 vOffset = new Vector2(mShockSwitchOffTex.Width / 2f, mShockSwitchOffTex.Height / 2f);
+            Vector2 vOffset = new Vector2(mBallSwitchOffTex.Width / 2f, mBallSwitchOffTex.Height / 2f);
             Vector2 vRotatedOset = Vector2.Transform(vOffset, Matrix.CreateRotationZ(Marker.Angle));
 
             mvPosition = Marker.Position + vRotatedOset;
@@ -80,9 +80,9 @@ namespace stenciL.InGame.GameObjects
         {
             Texture2D switchTex;
             if (IsOn)
-                switchTex = mShockSwitchOnTex;
+                switchTex = mBallSwitchOnTex;
             else
-                switchTex = mShockSwitchOffTex;
+                switchTex = mBallSwitchOffTex;
 
             mGameInstance.LevelRenderer.DrawSprite(switchTex, mvPosition, Color.White, Marker.Angle, new Vector2(switchTex.Width / 2f, switchTex.Height / 2f), 1f);
         }
