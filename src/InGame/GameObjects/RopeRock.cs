@@ -30,10 +30,10 @@ namespace stenciL.InGame.GameObjects {
             // Graphical part
             mRopeRockTex = _gameInstance.Content.Load<Texture2D>("Sprites/InGame/RopeRock");
             
-            Vector2 mvDiff = new Vector2(mRopeRockTex.Width / 2f, mRopeRockTex.Height / 2f);
-            Vector2 mvDiff2 = Vector2.Transform(mvDiff, Matrix.CreateRotationZ(Marker.Angle));
+            Vector2 vHalfSize = new Vector2(mRopeRockTex.Width / 2f, mRopeRockTex.Height / 2f);
+            Vector2 vRotatedHalfSize = Vector2.Transform(vHalfSize, Matrix.CreateRotationZ(Marker.Angle));
             
-            mvPosition = Marker.Position + mvDiff2;
+            mvPosition = Marker.Position + vRotatedHalfSize;
 
             // Physics part
             #region Body creation
