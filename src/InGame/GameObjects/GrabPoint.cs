@@ -67,9 +67,9 @@ namespace stenciL.InGame.GameObjects
 			{
 				float fMinimumDistance = float.PositiveInfinity;
 				int iCounter = 0;
-				foreach (Vector2 mv in Path.MeshVertices)
+				foreach (Vector2 vVertex in Path.MeshVertices)
 				{
-					float fDist = (mKinematicBody.Position - mv / GameInstance.PhysicsRatio).Length();
+					float fDist = (mKinematicBody.Position - vVertex / GameInstance.PhysicsRatio).Length();
 					if (fDist < fMinimumDistance)
 					{
 						fMinimumDistance = fDist;
