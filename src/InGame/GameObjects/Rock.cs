@@ -27,8 +27,7 @@ namespace stenciL.InGame.GameObjects
 
             FixtureDef fixtureDef = new FixtureDef();
             CircleShape circleShape = new CircleShape();
-            float fRadius = ((mRockTex.Width - 6) / 2f) / GameInstance.PhysicsRatio;
-            circleShape._radius = fRadius;
+            circleShape._radius = ((mRockTex.Width - 6) / 2f) / GameInstance.PhysicsRatio;
 
             fixtureDef.shape = circleShape;
             fixtureDef.density = 0.003f;
