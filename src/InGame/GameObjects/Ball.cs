@@ -114,7 +114,7 @@ namespace stenciL.InGame.GameObjects
 			Vector2 vOffset = Vector2.Transform(vPivot, Matrix.CreateRotationZ(this.Marker.Angle));
 
 			BodyDef bodydef = new BodyDef();
-			bodydef.position = (this.Marker.Position + vOffset) / 20f;
+			bodydef.position = (this.Marker.Position + vOffset) / GameInstance.PhysicsRatio;
 			bodydef.angle = this.Marker.Angle;
 			bodydef.type = BodyType.Dynamic;
 			bodydef.angularDamping = 1.0f;
@@ -307,7 +307,7 @@ namespace stenciL.InGame.GameObjects
 			}
 
 			// Update Position for easy access.
-			this.Position = this.mBody.Position * 20f;
+			this.Position = this.mBody.Position * GameInstance.PhysicsRatio;
 
 			// Park down the countdown timer
 			if (!mbIsInvulnerable)

@@ -34,7 +34,7 @@ namespace stenciL.InGame.GameObjects
 
 
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = mvPosition / 20.0f;
+            bodyDef.position = mvPosition / GameInstance.PhysicsRatio;
             bodyDef.type = BodyType.Static;
 
             mBody = mGameInstance.Physics.CreateBody(bodyDef);
@@ -43,7 +43,7 @@ namespace stenciL.InGame.GameObjects
 
 
             PolygonShape boxShape = new PolygonShape();
-            boxShape.SetAsBox((maBumperTexs[0].Width-20.0f) / 2.0f / 20.0f, (maBumperTexs[0].Height-20.0f) / 2.0f / 20.0f);
+            boxShape.SetAsBox((maBumperTexs[0].Width-20.0f) / 2.0f / GameInstance.PhysicsRatio, (maBumperTexs[0].Height-20.0f) / 2.0f / GameInstance.PhysicsRatio);
             fixtureDef.shape = boxShape;
 			fixtureDef.isSensor = true;
             fixtureDef.friction = 5.0f;

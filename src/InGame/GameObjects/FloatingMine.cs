@@ -40,7 +40,7 @@ namespace stenciL.InGame.GameObjects
 		public void Spawn(Vector2 _vPosition)
 		{
 			BodyDef bodydef = new BodyDef();
-			bodydef.position = this.mvSpawnPosition / 20f;
+			bodydef.position = this.mvSpawnPosition / GameInstance.PhysicsRatio;
 			bodydef.type = BodyType.Dynamic;
 			bodydef.userData = this;
 			this.mBody = this.mGameInstance.Physics.CreateBody(bodydef);
@@ -167,7 +167,7 @@ namespace stenciL.InGame.GameObjects
 		{
 			get
 			{
-				return this.mBody.Position * 20f;
+				return this.mBody.Position * GameInstance.PhysicsRatio;
 			}
 		}
 	}

@@ -49,7 +49,7 @@ namespace stenciL.InGame.GameObjects
         public void Spawn(Vector2 _vPosition)
         {
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = mvPosition / 20;
+            bodyDef.position = mvPosition / GameInstance.PhysicsRatio;
             bodyDef.type = BodyType.Static;
             bodyDef.userData = this;
 

@@ -21,7 +21,7 @@ namespace stenciL.InGame.GameObjects
 
             //create dynamic body from marker
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = (Marker.Position + vOffset2) / 20.0f;
+            bodyDef.position = (Marker.Position + vOffset2) / GameInstance.PhysicsRatio;
             bodyDef.angle = Marker.Angle;
             bodyDef.type = BodyType.Dynamic;
             bodyDef.userData = this;
@@ -31,7 +31,7 @@ namespace stenciL.InGame.GameObjects
 
             FixtureDef fixtureDef = new FixtureDef();
             CircleShape boxShape = new CircleShape();
-            float fRadius = (mPebbleTex.Width-6.0f) / 2.0f / 20.0f;
+            float fRadius = (mPebbleTex.Width-6.0f) / 2.0f / GameInstance.PhysicsRatio;
             boxShape._radius = fRadius;
             fixtureDef.shape = boxShape;
             fixtureDef.density = 0.02f;
@@ -54,7 +54,7 @@ namespace stenciL.InGame.GameObjects
 
         public Vector2 Position
         {
-            get { return mBody.Position * 20.0f; }
+            get { return mBody.Position * GameInstance.PhysicsRatio; }
         }
     }
 }

@@ -30,7 +30,7 @@ namespace stenciL.InGame.GameObjects
             HasSpawned = false;
 
 			BodyDef bodyDef = new BodyDef();
-            bodyDef.position = (_marker.Position + new Vector2(mSpawnPointTex.Width / 2f, mSpawnPointTex.Height / 2f)) / 20;
+            bodyDef.position = (_marker.Position + new Vector2(mSpawnPointTex.Width / 2f, mSpawnPointTex.Height / 2f)) / GameInstance.PhysicsRatio;
             bodyDef.type = BodyType.Static;
 
             mBody = mGameInstance.Physics.CreateBody(bodyDef);

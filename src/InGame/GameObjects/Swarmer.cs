@@ -105,13 +105,13 @@ namespace stenciL.InGame.GameObjects
         public void Spawn(Vector2 _vPosition)
         {
             BodyDef myBodyDef = new BodyDef();
-            myBodyDef.position = (_vPosition + new Vector2(mSmasherSleepingTex.Width / 2.0f, mSmasherSleepingTex.Height / 2.0f)) / 20.0f;
+            myBodyDef.position = (_vPosition + new Vector2(mSmasherSleepingTex.Width / 2.0f, mSmasherSleepingTex.Height / 2.0f)) / GameInstance.PhysicsRatio;
             myBodyDef.type = BodyType.Dynamic;
             myBodyDef.userData = this;
             myBodyDef.angularDamping = 50.0f;
 
             Body = mGameInstance.Physics.CreateBody(myBodyDef);
-            Position = Body.Position * 20.0f;
+            Position = Body.Position * GameInstance.PhysicsRatio;
 
             FixtureDef myFixtureDef = new FixtureDef();
             myFixtureDef.shape = SwarmerShape;
@@ -267,7 +267,7 @@ namespace stenciL.InGame.GameObjects
             if (!IsSpawned)
                 return;
 
-            Position = Body.Position * 20.0f;
+            Position = Body.Position * GameInstance.PhysicsRatio;
 
             //deactivate when off screen for a while
             if (!Body.IsActive())

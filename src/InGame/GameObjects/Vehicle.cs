@@ -349,7 +349,7 @@ namespace stenciL.InGame.GameObjects
 
             // Create Left Wheel Body
             BodyDef lLeftWheelBodyDef = new BodyDef();
-            lLeftWheelBodyDef.position = new Vector2(_position.X - 26f, _position.Y) / 20f;
+            lLeftWheelBodyDef.position = new Vector2(_position.X - 26f, _position.Y) / GameInstance.PhysicsRatio;
             lLeftWheelBodyDef.type = BodyType.Dynamic;
             lLeftWheelBodyDef.angularDamping = 0.001f;
             lLeftWheelBodyDef.linearDamping = 0.001f;
@@ -360,7 +360,7 @@ namespace stenciL.InGame.GameObjects
             // Create Right Wheel Body
             BodyDef lRightWheelBodyDef = new BodyDef();
             lRightWheelBodyDef.type = BodyType.Dynamic;
-            lRightWheelBodyDef.position = new Vector2(_position.X + 26f, _position.Y) / 20f;
+            lRightWheelBodyDef.position = new Vector2(_position.X + 26f, _position.Y) / GameInstance.PhysicsRatio;
             lRightWheelBodyDef.angularDamping = 0.001f;
             lRightWheelBodyDef.linearDamping = 0.001f;
             lRightWheelBodyDef.userData = this;
@@ -389,7 +389,7 @@ namespace stenciL.InGame.GameObjects
 
             // Create ShockWave Body
             BodyDef lShockWaveSensorBodyDef = new BodyDef();
-            lShockWaveSensorBodyDef.position = _position / 20f;
+            lShockWaveSensorBodyDef.position = _position / GameInstance.PhysicsRatio;
             lShockWaveSensorBodyDef.type = BodyType.Static;
             lShockWaveSensorBodyDef.allowSleep = false;
             lShockWaveSensorBodyDef.userData = this;
@@ -989,7 +989,7 @@ namespace stenciL.InGame.GameObjects
                 Impulse(0f, sfMoveBoostImpulse * mfGlobalPowerMultiplier);
                 lbMoving = true;
             }
-            Vector2 lCenterSpeed = (mLeftWheelBody.GetLinearVelocity() + mRightWheelBody.GetLinearVelocity()) / 2f * 20f;
+            Vector2 lCenterSpeed = (mLeftWheelBody.GetLinearVelocity() + mRightWheelBody.GetLinearVelocity()) / 2f * GameInstance.PhysicsRatio;
             TargetPosition = (TargetPosition * 3 + (Position + new Vector2(lCenterSpeed.X / 3f, lCenterSpeed.Y / 6f))) / 4;
             int liBrakeLevel = 1;
             if (Player.InputState.Brake)
@@ -1114,8 +1114,8 @@ namespace stenciL.InGame.GameObjects
                 }
                 else
                 {
-                    mLinkChannelBehavior.Target = mLinkJoint.GetBodyA().Position * 20f;
-                    mLinkChannelEmitter.SpawnParticles(mLinkJoint.GetBodyB().Position * 20f, 1);
+                    mLinkChannelBehavior.Target = mLinkJoint.GetBodyA().Position * GameInstance.PhysicsRatio;
+                    mLinkChannelEmitter.SpawnParticles(mLinkJoint.GetBodyB().Position * GameInstance.PhysicsRatio, 1);
                 }
             }
             // Shock Wave
@@ -1213,7 +1213,7 @@ namespace stenciL.InGame.GameObjects
 
             mLeftWheelPosition = mLeftWheelBody.Position;
             mRightWheelPosition = mRightWheelBody.Position;
-            Position = (mLeftWheelPosition + mRightWheelPosition) / 2f * 20f;
+            Position = (mLeftWheelPosition + mRightWheelPosition) / 2f * GameInstance.PhysicsRatio;
             Angle = (float)Math.Atan2(mLeftWheelPosition.Y - mRightWheelPosition.Y, mLeftWheelPosition.X - mRightWheelPosition.X);
 
             if (IsAlive)
@@ -1277,7 +1277,7 @@ namespace stenciL.InGame.GameObjects
                 }
 
                 // Shock Wave Sensor
-                mShockWaveSensorBody.Position = Position / 20f;
+                mShockWaveSensorBody.Position = Position / GameInstance.PhysicsRatio;
             }
             else
             {
@@ -1400,22 +1400,22 @@ namespace stenciL.InGame.GameObjects
             float lfLeftWheeldAngle = mLeftWheelBody.Rotation / 3f;
             float lfRighttWheelAngle = mRightWheelBody.Rotation / 3f;
             mGameInstance.LevelRenderer.DrawSprite(
-                SpriteSheet.Texture, mLeftWheelPosition * 20f, WheelSourceRect, lColor, lfLeftWheeldAngle,
+                SpriteSheet.Texture, mLeftWheelPosition * GameInstance.PhysicsRatio, WheelSourceRect, lColor, lfLeftWheeldAngle,
                 new Vector2(WheelSourceRect.Width / 2f, WheelSourceRect.Height / 2f), 1f
             );
             mGameInstance.LevelRenderer.DrawSprite(
-                SpriteSheet.Texture, mRightWheelPosition * 20f, WheelSourceRect, lColor, lfRighttWheelAngle,
+                SpriteSheet.Texture, mRightWheelPosition * GameInstance.PhysicsRatio, WheelSourceRect, lColor, lfRighttWheelAngle,
                 new Vector2(WheelSourceRect.Width / 2f, WheelSourceRect.Height / 2f), 1f
             );
             // WheelGlow
             if (mfShockWaveChargeTimer > 0f)
             {
                 mGameInstance.LevelRenderer.DrawSprite(
-                    mWheelGlowTex, mLeftWheelPosition * 20f, lColor * mfShockWaveChargeTimer, lfLeftWheeldAngle,
+                    mWheelGlowTex, mLeftWheelPosition * GameInstance.PhysicsRatio, lColor * mfShockWaveChargeTimer, lfLeftWheeldAngle,
                     new Vector2(mWheelGlowTex.Width / 2f, mWheelGlowTex.Height / 2f), 1f
                 );
                 mGameInstance.LevelRenderer.DrawSprite(
-                    mWheelGlowTex, mRightWheelPosition * 20f, lColor * mfShockWaveChargeTimer, lfRighttWheelAngle,
+                    mWheelGlowTex, mRightWheelPosition * GameInstance.PhysicsRatio, lColor * mfShockWaveChargeTimer, lfRighttWheelAngle,
                     new Vector2(mWheelGlowTex.Width / 2f, mWheelGlowTex.Height / 2f), 1f
                 );
             }

@@ -48,7 +48,7 @@ namespace stenciL.InGame.GameObjects
             mLaserLoopSFX = mGameInstance.Content.Load<SoundEffect>("Sounds/InGame/LaserLoop");
 
             BodyDef ballBodyDef = new BodyDef();
-            ballBodyDef.position = (Marker.Position + new Vector2(mWatcherSleepingTex.Width / 2.0f, mWatcherSleepingTex.Height / 2.0f)) / 20.0f;
+            ballBodyDef.position = (Marker.Position + new Vector2(mWatcherSleepingTex.Width / 2.0f, mWatcherSleepingTex.Height / 2.0f)) / GameInstance.PhysicsRatio;
             ballBodyDef.type = BodyType.Static;
             ballBodyDef.userData = this;
 
@@ -107,8 +107,8 @@ namespace stenciL.InGame.GameObjects
                 mbHasRayCollision = false;
                 mRayVehicle = null;
                 mfWarmUp += _fElapsedTime;
-                mvTarget = Body.Position * 20.0f + new Vector2((float)Math.Cos(mfAngle), (float)Math.Sin(mfAngle)) * sfMaxDistance;
-                mGameInstance.Physics.RayCast(RayCastCallback, Body.Position, mvTarget / 20.0f);
+                mvTarget = Body.Position * GameInstance.PhysicsRatio + new Vector2((float)Math.Cos(mfAngle), (float)Math.Sin(mfAngle)) * sfMaxDistance;
+                mGameInstance.Physics.RayCast(RayCastCallback, Body.Position, mvTarget / GameInstance.PhysicsRatio);
                 // the closest fixture stops the ray: only a vehicle with nothing before it is shot
                 if (mRayVehicle != null && mfWarmUp > sfWarmUpDuration)
                 {
@@ -137,7 +137,7 @@ namespace stenciL.InGame.GameObjects
             }
 
             mRayVehicle = vehicle;
-            mvRayCollide = Body.Position * 20.0f + (mvTarget - Body.Position * 20.0f) * fraction;
+            mvRayCollide = Body.Position * GameInstance.PhysicsRatio + (mvTarget - Body.Position * GameInstance.PhysicsRatio) * fraction;
             mbHasRayCollision = true;
 
             return fraction;
