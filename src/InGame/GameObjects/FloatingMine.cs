@@ -155,7 +155,7 @@ namespace stenciL.InGame.GameObjects
 			float fScale = 1.0f;
 			if (mbCollected)
 			{
-				color = new Color(1.0f, 1.0f, 1.0f) * (float)Math.Max(0.0f, 1.0f - (this.mfFadeOutTime * 5.0f));
+				color = new Color(1.0f, 1.0f, 1.0f) * Math.Max(0.0f, 1.0f - (this.mfFadeOutTime * 5.0f));
 				fScale = 1.0f + (this.mfFadeOutTime * 10.0f);
 			}
 

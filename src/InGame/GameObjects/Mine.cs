@@ -179,7 +179,7 @@ namespace stenciL.InGame.GameObjects
             if (mbCollected)
             {
                 // FADE 'er OUT!
-                modulate = new Color(1f, 1f, 1f) * (float)Math.Max(0f, 1f - (mfFadeOutTime * 5f));
+                modulate = new Color(1f, 1f, 1f) * Math.Max(0f, 1f - (mfFadeOutTime * 5f));
                 fScale = 1f + (mfFadeOutTime * 10f);
             }
 
