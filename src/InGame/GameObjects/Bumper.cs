@@ -28,9 +28,9 @@ namespace stenciL.InGame.GameObjects
             maBumperTexs[3] = _gameInstance.Content.Load<Texture2D>(@"Sprites/InGame/Bumper03");
 
 			Vector2 vOffset = new Vector2(maBumperTexs[0].Width / 2.0f, maBumperTexs[0].Height / 2.0f);
-			Vector2 vOffset2 = Vector2.Transform(vOffset, Matrix.CreateRotationZ(Marker.Angle));
+			Vector2 vRotatedOffset = Vector2.Transform(vOffset, Matrix.CreateRotationZ(Marker.Angle));
 			
-			mvPosition = Marker.Position + vOffset2;
+			mvPosition = Marker.Position + vRotatedOffset;
 
 
             BodyDef bodyDef = new BodyDef();

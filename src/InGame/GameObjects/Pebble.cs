@@ -17,11 +17,11 @@ namespace stenciL.InGame.GameObjects
             mPebbleTex = _gameInstance.Content.Load<Texture2D>(@"Sprites/InGame/Pebble");
 
             Vector2 vOffset = new Vector2(mPebbleTex.Width / 2.0f, mPebbleTex.Height / 2.0f);
-            Vector2 vOffset2 = Vector2.Transform(vOffset, Matrix.CreateRotationZ(Marker.Angle));
+            Vector2 vRotatedOffset = Vector2.Transform(vOffset, Matrix.CreateRotationZ(Marker.Angle));
 
             //create dynamic body from marker
             BodyDef bodyDef = new BodyDef();
-            bodyDef.position = (Marker.Position + vOffset2) / GameInstance.PhysicsRatio;
+            bodyDef.position = (Marker.Position + vRotatedOffset) / GameInstance.PhysicsRatio;
             bodyDef.angle = Marker.Angle;
             bodyDef.type = BodyType.Dynamic;
             bodyDef.userData = this;

@@ -38,9 +38,9 @@ namespace stenciL.InGame.GameObjects
             mEmitter = new Emitter(new SuckerBehavior(500.0f, false), mGameInstance, mSmashDamageParticleTex, 10);
 
             Vector2 vOffset = new Vector2(mSmashDamagePickupTex.Width / 2.0f, mSmashDamagePickupTex.Height / 2.0f);
-            Vector2 vOffset2 = Vector2.Transform(vOffset, Matrix.CreateRotationZ(Marker.Angle));
+            Vector2 vRotatedOffset = Vector2.Transform(vOffset, Matrix.CreateRotationZ(Marker.Angle));
             
-            mvPosition = Marker.Position + vOffset2;
+            mvPosition = Marker.Position + vRotatedOffset;
 
             mbCollected = false;
             mfFadeOutTime = 0.0f;
