@@ -55,10 +55,10 @@ namespace stenciL.InGame.GameObjects
 
             Body = mGameInstance.Physics.CreateBody(bodyDef);
             FixtureDef fixDef = new FixtureDef();
-            CircleShape polyShape = new CircleShape();
+            CircleShape circleShape = new CircleShape();
 
-            polyShape._radius = 1f;
-            fixDef.shape = polyShape;
+            circleShape._radius = 1f;
+            fixDef.shape = circleShape;
             fixDef.density = 0.1f;
             fixDef.isSensor = true;
             Body.CreateFixture(fixDef);

@@ -30,10 +30,10 @@ namespace stenciL.InGame.GameObjects
             mBody = mGameInstance.Physics.CreateBody(bodyDef);
 
             FixtureDef fixtureDef = new FixtureDef();
-            CircleShape boxShape = new CircleShape();
+            CircleShape circleShape = new CircleShape();
             float fRadius = (mPebbleTex.Width-6.0f) / 2.0f / GameInstance.PhysicsRatio;
-            boxShape._radius = fRadius;
-            fixtureDef.shape = boxShape;
+            circleShape._radius = fRadius;
+            fixtureDef.shape = circleShape;
             fixtureDef.density = 0.02f;
             fixtureDef.friction = 0.5f;
             fixtureDef.restitution = 0.3f;
