@@ -47,18 +47,18 @@ namespace stenciL.InGame.GameObjects
 
             mLaserLoopSFX = mGameInstance.Content.Load<SoundEffect>("Sounds/InGame/LaserLoop");
 
-            BodyDef ballBodyDef = new BodyDef();
-            ballBodyDef.position = (Marker.Position + new Vector2(mWatcherSleepingTex.Width / 2.0f, mWatcherSleepingTex.Height / 2.0f)) / GameInstance.PhysicsRatio;
-            ballBodyDef.type = BodyType.Static;
-            ballBodyDef.userData = this;
+            BodyDef bodyDef = new BodyDef();
+            bodyDef.position = (Marker.Position + new Vector2(mWatcherSleepingTex.Width / 2.0f, mWatcherSleepingTex.Height / 2.0f)) / GameInstance.PhysicsRatio;
+            bodyDef.type = BodyType.Static;
+            bodyDef.userData = this;
 
-            Body = mGameInstance.Physics.CreateBody(ballBodyDef);
+            Body = mGameInstance.Physics.CreateBody(bodyDef);
 
-            FixtureDef ballFixtureDef = new FixtureDef();
-            CircleShape ballShape = new CircleShape();
-            ballShape._radius = 2.5f;
-            ballFixtureDef.shape = ballShape;
-            Body.CreateFixture(ballFixtureDef);
+            FixtureDef fixtureDef = new FixtureDef();
+            CircleShape circleShape = new CircleShape();
+            circleShape._radius = 2.5f;
+            fixtureDef.shape = circleShape;
+            Body.CreateFixture(fixtureDef);
 
             IsAwake = false;
             mfAngle = 0.0f;
