@@ -416,10 +416,10 @@ namespace stenciL.InGame.GameObjects
 			// Calc total color ball is tinted into
 			Color totalColor = new Color(1.0f, 1.0f, 1.0f) * fAlpha;
 			
-			bool bIvulnerabilityBlink = false;
+			bool bTimerBlink = false;
 			if (!this.mbIsInvulnerable && (sfLifeDuration - this.mfTimer) % (mfTimer / 2 ) < this.mfTimer / 8)
 			{
-				bIvulnerabilityBlink = true;
+				bTimerBlink = true;
 			}
 			
 			// draw trail
@@ -447,7 +447,7 @@ namespace stenciL.InGame.GameObjects
 				this.mBody.Rotation,
 				new Vector2(this.mBallTex.Width / 2f, this.mBallTex.Height / 2f), 1.0f);
 			
-			if (bIvulnerabilityBlink)
+			if (bTimerBlink)
 			{
 				this.mGameInstance.LevelRenderer.DrawSprite(
 					this.mBallTimerTex,
