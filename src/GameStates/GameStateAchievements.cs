@@ -46,7 +46,7 @@ namespace stenciL.GameStates
 		private Texture2D mScrollHandleTex;
 		private Texture2D mRightArrowTex;
 
-		private List<AchievementCategoryInfo> AchievementInfo;
+		private List<AchievementCategoryInfo> mlAchievementCategories;
 
 		private InGame.GameInstance mGameInstance;
 
@@ -90,7 +90,7 @@ namespace stenciL.GameStates
 			mfAchievementListScroll = 0;
 			mfAchievementListMaxScroll = 0;
 			mfAchievementListTargetScroll = 0;
-			AchievementInfo = new List<AchievementCategoryInfo>();
+			mlAchievementCategories = new List<AchievementCategoryInfo>();
 			foreach (KeyValuePair<string, List<Achievements.Achievement>> tKeyValue in Achievements.AchievementList) {
 				int iUnlockedForCat = 0;
 				List<AchievementInfo> tAchievementInfos = new List<AchievementInfo>();
@@ -104,7 +104,7 @@ namespace stenciL.GameStates
 						iUnlockedForCat++;
 				}
 				AchievementCategoryInfo tCategoryInfo = new AchievementCategoryInfo(tKeyValue.Key, iUnlockedForCat, tKeyValue.Value.Count, tAchievementInfos);
-				AchievementInfo.Add(tCategoryInfo);
+				mlAchievementCategories.Add(tCategoryInfo);
 
 				mfAchievementListMaxScroll += 70; // Catgory header
 				mfAchievementListMaxScroll += 80 * tKeyValue.Value.Count; // Achievement
@@ -182,7 +182,7 @@ namespace stenciL.GameStates
 					if (miAchievementIndex < 0) {
 						if (miAchievementCategoryIndex > 0) {
 							miAchievementCategoryIndex -= 1;
-							miAchievementIndex = AchievementInfo[(int)miAchievementCategoryIndex].Achievements.Count - 1;
+							miAchievementIndex = mlAchievementCategories[(int)miAchievementCategoryIndex].Achievements.Count - 1;
 						} else
 							miAchievementIndex = 0;
 					}
@@ -191,12 +191,12 @@ namespace stenciL.GameStates
 				if (mGame.GamePadMgr.WasButtonJustPressed(Buttons.LeftThumbstickDown, mGame.PlayerInCharge.Value, true) ||
 					mGame.GamePadMgr.WasButtonJustPressed(Buttons.DPadDown, mGame.PlayerInCharge.Value, true)) {
 					miAchievementIndex += 1;
-					if (miAchievementIndex >= AchievementInfo[(int)miAchievementCategoryIndex].Achievements.Count) {
-						if (miAchievementCategoryIndex < AchievementInfo.Count - 1) {
+					if (miAchievementIndex >= mlAchievementCategories[(int)miAchievementCategoryIndex].Achievements.Count) {
+						if (miAchievementCategoryIndex < mlAchievementCategories.Count - 1) {
 							miAchievementCategoryIndex += 1;
 							miAchievementIndex = 0;
 						} else
-							miAchievementIndex = AchievementInfo[(int)miAchievementCategoryIndex].Achievements.Count - 1;
+							miAchievementIndex = mlAchievementCategories[(int)miAchievementCategoryIndex].Achievements.Count - 1;
 					}
 					ComputeAchievementListTargetScroll();
 				}
@@ -212,7 +212,7 @@ namespace stenciL.GameStates
 		{
 			mfAchievementListTargetScroll = -225;
 			for (int i = 0; i < miAchievementCategoryIndex; i++)
-				mfAchievementListTargetScroll += 70 + AchievementInfo[i].Achievements.Count * 80 + 20;
+				mfAchievementListTargetScroll += 70 + mlAchievementCategories[i].Achievements.Count * 80 + 20;
 			mfAchievementListTargetScroll += 70 + miAchievementIndex * 80;
 			mfAchievementListTargetScroll = Math.Min(mfAchievementListMaxScroll, Math.Max(0, mfAchievementListTargetScroll));
 		}
@@ -281,7 +281,7 @@ namespace stenciL.GameStates
 			mGame.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, mGame.ScissorRasterizerState, null, mGame.SpriteMatrix);
 
 			int iTotalIndex = 0;
-			foreach (AchievementCategoryInfo tCategory in AchievementInfo) {
+			foreach (AchievementCategoryInfo tCategory in mlAchievementCategories) {
 				mGame.SpriteBatch.DrawString(mGame.MenuFont, tCategory.CategoryName, new Vector2(fPanelX, fControlPanelY), Color.White);
 				mGame.SpriteBatch.DrawString(mGame.MenuFont, tCategory.CategoryProgress, new Vector2(fPanelX2 - mGame.MenuFont.MeasureString(tCategory.CategoryProgress).X, fControlPanelY), Color.White);
 				// Panel separator

@@ -53,7 +53,7 @@ namespace stenciL.Tests
                 driver.WaitFor(game.Achievements);
 
                 // the list: one category per group, BoyAndBall unlocked in Smashball's
-                List<AchievementCategoryInfo> categories = GameDriver.Private<List<AchievementCategoryInfo>>(game.Achievements, "AchievementInfo");
+                List<AchievementCategoryInfo> categories = GameDriver.Private<List<AchievementCategoryInfo>>(game.Achievements, "mlAchievementCategories");
                 Assert.Equal(Achievements.AchievementList.Count, categories.Count);
                 AchievementCategoryInfo smashball = categories[0];
                 Assert.Equal("Smashball", smashball.CategoryName);
