@@ -245,14 +245,14 @@ namespace stenciL.GameStates
 			// Second panel
 			mGame.SpriteBatch.Draw(mAchievementPanelTex, new Vector2(Resolution.InternalMode.Width / 2f - mAchievementPanelTex.Width / 2f, fPanelY - 90), Color.White);
 			// Scroll bar		
-			float iHandleHeight = (int)(iPanelHeight / (mfAchievementListMaxScroll / iPanelHeight));
-			Vector2 iHandlePos = new Vector2(fPanelX2 + 15, fPanelY + (int)((iPanelHeight - iHandleHeight - 5) * mfAchievementListScroll / mfAchievementListMaxScroll));
-			mGame.SpriteBatch.Draw(mScrollHandleTex, iHandlePos,
+			float fHandleHeight = (int)(iPanelHeight / (mfAchievementListMaxScroll / iPanelHeight));
+			Vector2 vHandlePos = new Vector2(fPanelX2 + 15, fPanelY + (int)((iPanelHeight - fHandleHeight - 5) * mfAchievementListScroll / mfAchievementListMaxScroll));
+			mGame.SpriteBatch.Draw(mScrollHandleTex, vHandlePos,
 				new Rectangle(0, 0, mScrollHandleTex.Width, mScrollHandleTex.Width), Color.White);
 			mGame.SpriteBatch.Draw(mScrollHandleTex,
-				new Rectangle((int)iHandlePos.X, (int)iHandlePos.Y + mScrollHandleTex.Width, mScrollHandleTex.Width, (int)iHandleHeight - mScrollHandleTex.Width * 2),
+				new Rectangle((int)vHandlePos.X, (int)vHandlePos.Y + mScrollHandleTex.Width, mScrollHandleTex.Width, (int)fHandleHeight - mScrollHandleTex.Width * 2),
 				new Rectangle(0, mScrollHandleTex.Width, mScrollHandleTex.Width, mScrollHandleTex.Height - mScrollHandleTex.Width * 2), Color.White);
-			mGame.SpriteBatch.Draw(mScrollHandleTex, iHandlePos + new Vector2(0, iHandleHeight - mScrollHandleTex.Width),
+			mGame.SpriteBatch.Draw(mScrollHandleTex, vHandlePos + new Vector2(0, fHandleHeight - mScrollHandleTex.Width),
 				new Rectangle(0, mScrollHandleTex.Height - mScrollHandleTex.Width, mScrollHandleTex.Width, mScrollHandleTex.Width), Color.White);
 
 			// Control panel
@@ -280,7 +280,7 @@ namespace stenciL.GameStates
 
 			mGame.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, mGame.ScissorRasterizerState, null, mGame.SpriteMatrix);
 
-			int iTotalIndex = 0;
+			int iCategoryIndex = 0;
 			foreach (AchievementCategoryInfo tCategory in mlAchievementCategories) {
 				mGame.SpriteBatch.DrawString(mGame.MenuFont, tCategory.CategoryName, new Vector2(fPanelX, fControlPanelY), Color.White);
 				mGame.SpriteBatch.DrawString(mGame.MenuFont, tCategory.CategoryProgress, new Vector2(fPanelX2 - mGame.MenuFont.MeasureString(tCategory.CategoryProgress).X, fControlPanelY), Color.White);
@@ -293,13 +293,13 @@ namespace stenciL.GameStates
 					mGame.SpriteBatch.Draw(eAchievement.Unlocked ? mUnlockedAchievementTex : mLockedAchievementTex, new Vector2(fPanelX, fControlPanelY), Color.White);
 					mGame.SpriteBatch.DrawString(mGame.BigFont, eAchievement.AchievementName, new Vector2(fPanelX + 80, fControlPanelY), Color.White * (eAchievement.Unlocked ? 1 : 0.6f));
 					mGame.SpriteBatch.DrawString(mGame.SmallFont, eAchievement.AchievementDescription, new Vector2(fPanelX + 80, fControlPanelY + 40), Color.White * (eAchievement.Unlocked ? 1 : 0.6f) * 0.6f);
-					if (iTotalIndex == miAchievementCategoryIndex && miAchievementIndex == iIndex)
+					if (iCategoryIndex == miAchievementCategoryIndex && miAchievementIndex == iIndex)
 						mGame.SpriteBatch.Draw(mRightArrowTex, new Vector2(fPanelX - 30, fControlPanelY + 20), Color.White);
 					fControlPanelY += 80;
 					iIndex++;
 				}
 				fControlPanelY += 20; // Category separator
-				iTotalIndex++;
+				iCategoryIndex++;
 			}
 
 			mGame.SpriteBatch.End();
