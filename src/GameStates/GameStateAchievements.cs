@@ -140,7 +140,7 @@ namespace stenciL.GameStates
 
 		public override void DrawFadeIn()
 		{
-			float fFadeProgress = (float)Math.Pow(1f - System.Math.Min(1, (float)mfFadeInProgress), 2);
+			float fFadeProgress = (float)Math.Pow(1f - System.Math.Min(1, mfFadeInProgress), 2);
 			Draw(fFadeProgress);
 		}
 
@@ -157,7 +157,7 @@ namespace stenciL.GameStates
 
 		public override void DrawFadeOut()
 		{
-			float fFadeProgress = (float)Math.Pow(System.Math.Min(1, (float)mfFadeOutProgress), 2);
+			float fFadeProgress = (float)Math.Pow(System.Math.Min(1, mfFadeOutProgress), 2);
 			Draw(fFadeProgress);
 		}
 		#endregion
@@ -182,7 +182,7 @@ namespace stenciL.GameStates
 					if (miAchievementIndex < 0) {
 						if (miAchievementCategoryIndex > 0) {
 							miAchievementCategoryIndex -= 1;
-							miAchievementIndex = mlAchievementCategories[(int)miAchievementCategoryIndex].Achievements.Count - 1;
+							miAchievementIndex = mlAchievementCategories[miAchievementCategoryIndex].Achievements.Count - 1;
 						} else
 							miAchievementIndex = 0;
 					}
@@ -191,12 +191,12 @@ namespace stenciL.GameStates
 				if (mGame.GamePadMgr.WasButtonJustPressed(Buttons.LeftThumbstickDown, mGame.PlayerInCharge.Value, true) ||
 					mGame.GamePadMgr.WasButtonJustPressed(Buttons.DPadDown, mGame.PlayerInCharge.Value, true)) {
 					miAchievementIndex += 1;
-					if (miAchievementIndex >= mlAchievementCategories[(int)miAchievementCategoryIndex].Achievements.Count) {
+					if (miAchievementIndex >= mlAchievementCategories[miAchievementCategoryIndex].Achievements.Count) {
 						if (miAchievementCategoryIndex < mlAchievementCategories.Count - 1) {
 							miAchievementCategoryIndex += 1;
 							miAchievementIndex = 0;
 						} else
-							miAchievementIndex = mlAchievementCategories[(int)miAchievementCategoryIndex].Achievements.Count - 1;
+							miAchievementIndex = mlAchievementCategories[miAchievementCategoryIndex].Achievements.Count - 1;
 					}
 					ComputeAchievementListTargetScroll();
 				}

@@ -184,7 +184,7 @@ namespace stenciL.GameStates
 		
 		public override void DrawFadeIn()
 		{
-			float fInvFadeProgress = (float)Math.Pow(1 - Math.Min(1, (float)mfFadeInProgress), 2);
+			float fInvFadeProgress = (float)Math.Pow(1 - Math.Min(1, mfFadeInProgress), 2);
 			Draw(fInvFadeProgress);
 		}
 				
@@ -205,7 +205,7 @@ namespace stenciL.GameStates
 		
 		public override void DrawFadeOut()
 		{
-			float fInvFadeProgress = (float)Math.Pow(Math.Min(1, (float)mfFadeOutProgress), 2);
+			float fInvFadeProgress = (float)Math.Pow(Math.Min(1, mfFadeOutProgress), 2);
 			Draw(fInvFadeProgress);
 		}
 		

@@ -45,7 +45,7 @@ namespace stenciL.GameStates
     MenuEntry mVibrationMenuEntry;
 
     public GameStateCampaignInGame(stenciL _game)
-      : base((NuclearWinter.NuclearGame)_game)
+      : base(_game)
     {
       mGame = _game;
       mContent = new ContentManager(mGame.Services, "Content");

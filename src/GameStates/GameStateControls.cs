@@ -97,7 +97,7 @@ namespace stenciL.GameStates
 
 		public override void DrawFadeIn()
 		{
-			float fDarkness = (float)Math.Pow(1f - Math.Min(1f, (float)mfFadeInProgress), 2);
+			float fDarkness = (float)Math.Pow(1f - Math.Min(1f, mfFadeInProgress), 2);
 
 			Draw(fDarkness);
 		}
@@ -120,7 +120,7 @@ namespace stenciL.GameStates
 
 		public override void DrawFadeOut()
 		{
-			float fDarkness = (float)Math.Pow(Math.Min(1f, (float)mfFadeOutProgress), 2);
+			float fDarkness = (float)Math.Pow(Math.Min(1f, mfFadeOutProgress), 2);
 
 			Draw(fDarkness);
 		}

@@ -152,7 +152,7 @@ namespace stenciL.GameStates
 		/// </summary>
 		public override void DrawFadeIn()
 		{
-			float fFadeProgress = (float)System.Math.Pow(1.0f - System.Math.Min(1.0f, (float)(mfFadeInProgress)), 2.0f);
+			float fFadeProgress = (float)System.Math.Pow(1.0f - System.Math.Min(1.0f, mfFadeInProgress), 2.0f);
 
 			Draw(fFadeProgress);
 		}
@@ -182,7 +182,7 @@ namespace stenciL.GameStates
 		/// </summary>
 		public override void DrawFadeOut()
 		{
-			float fFadeProgress = (float)System.Math.Pow(System.Math.Min(1.0f, (float)(mfFadeOutProgress)), 2.0f);
+			float fFadeProgress = (float)System.Math.Pow(System.Math.Min(1.0f, mfFadeOutProgress), 2.0f);
 
 			Draw(fFadeProgress);
 		}
