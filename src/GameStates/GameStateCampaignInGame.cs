@@ -79,15 +79,15 @@ namespace stenciL.GameStates
 
 
       {
-        Dictionary<int, int> mapPlayerIndexSkinIndex;
+        Dictionary<int, int> mapPlayerIndexTeamIndex;
 
-        mapPlayerIndexSkinIndex = new Dictionary<int,int>();
-        mapPlayerIndexSkinIndex[(int)mGame.PlayerInCharge] = 0;
+        mapPlayerIndexTeamIndex = new Dictionary<int,int>();
+        mapPlayerIndexTeamIndex[(int)mGame.PlayerInCharge] = 0;
 
         if (null == mGameInstance)
         {
           mGameInstance = new GameInstance(mGame, "Campaign/" + string.Format("{0:00}", mGame.CampaignLevelSelect.LevelIndex + 1),
-            mapPlayerIndexSkinIndex, false);
+            mapPlayerIndexTeamIndex, false);
 
           foreach (Player player in mGameInstance.Players.Values)
           {
