@@ -227,10 +227,10 @@ namespace stenciL.GameStates
 
       mGame.SpriteBatch.Begin();
       {
-        Color off;
+        Color fadeColor;
 
-        off = Color.Black * (1 - mfFadeInProgress);
-        mGame.SpriteBatch.Draw(mGame.WhitePixelTex, new Rectangle(0, 0, InternalMode.Width + 1, InternalMode.Height + 1), off);
+        fadeColor = Color.Black * (1 - mfFadeInProgress);
+        mGame.SpriteBatch.Draw(mGame.WhitePixelTex, new Rectangle(0, 0, InternalMode.Width + 1, InternalMode.Height + 1), fadeColor);
       }
       mGame.SpriteBatch.End();
     }
@@ -255,10 +255,10 @@ namespace stenciL.GameStates
 
       mGame.SpriteBatch.Begin();
       {
-        Color off;
+        Color fadeColor;
 
-        off = Color.Black * mfFadeOutProgress;
-        mGame.SpriteBatch.Draw(mGame.WhitePixelTex, new Rectangle(0, 0, InternalMode.Width + 1, InternalMode.Height + 1), off);
+        fadeColor = Color.Black * mfFadeOutProgress;
+        mGame.SpriteBatch.Draw(mGame.WhitePixelTex, new Rectangle(0, 0, InternalMode.Width + 1, InternalMode.Height + 1), fadeColor);
       }
       mGame.SpriteBatch.End();
     }
