@@ -223,8 +223,8 @@ namespace stenciL.GameStates
 			Draw();
 			
 			mGame.SpriteBatch.Begin();
-			Color lFadeInColor = Color.Black * (mfFadeOutProgress);
-			mGame.SpriteBatch.Draw(mGame.WhitePixelTex, new Rectangle(0, 0, InternalMode.Width + 1, InternalMode.Height + 1), lFadeInColor);
+			Color lFadeOutColor = Color.Black * (mfFadeOutProgress);
+			mGame.SpriteBatch.Draw(mGame.WhitePixelTex, new Rectangle(0, 0, InternalMode.Width + 1, InternalMode.Height + 1), lFadeOutColor);
 			mGame.SpriteBatch.End();
 		}
 		
