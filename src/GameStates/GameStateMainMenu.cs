@@ -102,7 +102,7 @@ namespace stenciL.GameStates
                 CreateMainMenu();
                 mMenu.Stack.Push(mlMainMenu);
 
-                mGameInstance.LightMap.AmbientLightColor = new Color(224, 224, 224);
+                mGameInstance.LightMap.AmbientLightColor = mGameInstance.MenuAmbientLightColor;
             }
 
             mBlinkAnim = new BounceValue(1, 0, 0.3f, 3);
