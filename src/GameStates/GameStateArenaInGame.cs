@@ -125,7 +125,7 @@ namespace stenciL.GameStates
 			int winningTeam = GameMode.GetWinningTeam().TeamIndex;
 
 			// Count our victories
-			for (int playerIndex = 0; playerIndex < 4; ++playerIndex)
+			for (int playerIndex = 0; playerIndex < stenciL.MaxPlayers; ++playerIndex)
 			{
 				if (mGameInstance.Players.ContainsKey(playerIndex))
 				{

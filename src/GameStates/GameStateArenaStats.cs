@@ -113,16 +113,16 @@ namespace stenciL.GameStates
 
             mPlayerStatsPanelTex = mContent.Load<Texture2D>( "Sprites/Menu/PlayerStatsPanel" );
             mPlayerPanelHeaderTex = mContent.Load<Texture2D>( "Sprites/Menu/PanelHeader" );
-            maPlayerStatPanels = new List<List<KeyValuePair<string, string>>>[ 4 ];
-            mabReadyPlayers = new bool[4];
-            mafStatScrolling = new float[4];
-            mafStatMaxScrolling = new float[4];
+            maPlayerStatPanels = new List<List<KeyValuePair<string, string>>>[ stenciL.MaxPlayers ];
+            mabReadyPlayers = new bool[stenciL.MaxPlayers];
+            mafStatScrolling = new float[stenciL.MaxPlayers];
+            mafStatMaxScrolling = new float[stenciL.MaxPlayers];
 
             if ( DisplayLastMatchStats )
             {
                 int iWinnignTeam = mGame.ArenaInGame.GameMode.GetWinningTeam().TeamIndex;
                 StringBuilder strbWinningTeamMembers = new StringBuilder();
-                for ( int iPlayer = 0; iPlayer < 4; ++iPlayer )
+                for ( int iPlayer = 0; iPlayer < stenciL.MaxPlayers; ++iPlayer )
                 {
                     if ( mGameInstance.Players.ContainsKey( iPlayer ) )
                     {
@@ -194,7 +194,7 @@ namespace stenciL.GameStates
             }
             else
             {
-                for ( int iPlayer = 0; iPlayer < 4; ++iPlayer )
+                for ( int iPlayer = 0; iPlayer < stenciL.MaxPlayers; ++iPlayer )
                 {
                     if ( mGameInstance.Players.ContainsKey( iPlayer ) )
                     {
@@ -416,7 +416,7 @@ namespace stenciL.GameStates
                 }
 
                 bool bStart = !DisplayLastMatchStats && mGame.GamePadMgr.WasButtonJustPressed( Buttons.Start, mGame.PlayerInCharge.Value );
-                for ( int iPlayer = 0; iPlayer < 4; ++iPlayer )
+                for ( int iPlayer = 0; iPlayer < stenciL.MaxPlayers; ++iPlayer )
                 {
                     if ( bStart )
                     {
@@ -456,7 +456,7 @@ namespace stenciL.GameStates
                     }
                 }
 
-                for ( int iPlayer = 0; iPlayer < 4; ++iPlayer )
+                for ( int iPlayer = 0; iPlayer < stenciL.MaxPlayers; ++iPlayer )
                 {
                     if ( maPlayerStatPanels[ iPlayer ] != null && !mabReadyPlayers[ iPlayer ] )
                     {
@@ -556,7 +556,7 @@ namespace stenciL.GameStates
             }
 
             // Draw stats panels
-            for ( int iPlayer = 0; iPlayer < 4; ++iPlayer )
+            for ( int iPlayer = 0; iPlayer < stenciL.MaxPlayers; ++iPlayer )
             {
                 mGame.SpriteBatch.Draw(
                     mPlayerStatsPanelTex,
