@@ -166,7 +166,7 @@ namespace stenciL
 
 		public float ModeToScreenY(float _fY)
 		{
-			return (float)(_fY - Resolution.Mode.Height / 2f) / SaveDataHandler.ScreenSizeFactor + Resolution.Mode.Height / 2f;
+			return (_fY - Resolution.Mode.Height / 2f) / SaveDataHandler.ScreenSizeFactor + Resolution.Mode.Height / 2f;
 		}
 
 		public void StartGamePurchase()

@@ -210,7 +210,7 @@ namespace stenciL.GameStates
 
         public override void DrawFadeIn()
         {
-            float _fFadeProgress = (float)Math.Pow((1.0f - Math.Min(1.0f, (float)mfFadeInProgress)), 2);
+            float _fFadeProgress = (float)Math.Pow((1.0f - Math.Min(1.0f, mfFadeInProgress)), 2);
             Draw(_fFadeProgress);
         }
 
@@ -231,7 +231,7 @@ namespace stenciL.GameStates
 
         public override void DrawFadeOut()
         {
-            float _fFadeProgress = (float)Math.Pow((Math.Min(1.0f, (float)mfFadeOutProgress)), 2);
+            float _fFadeProgress = (float)Math.Pow((Math.Min(1.0f, mfFadeOutProgress)), 2);
             Draw(_fFadeProgress);
         }
 		

@@ -150,7 +150,7 @@ namespace stenciL.GameStates
 			Update(_time); // hack: need this to update background for pause menu
 			if(mfFadeInProgress < 1.0f)
 			{
-				mfFadeInProgress = (float)mfFadeInTime*5.0f;
+				mfFadeInProgress = mfFadeInTime*5.0f;
 				
 				return false;
 			} else {
@@ -161,7 +161,7 @@ namespace stenciL.GameStates
         public override void DrawFadeIn()
         {
 			// map the fade in/out progress to [0, 1]
-            float p = (float)Math.Pow(1.0f - Math.Min(1.0f, (float)mfFadeInProgress),2);
+            float p = (float)Math.Pow(1.0f - Math.Min(1.0f, mfFadeInProgress),2);
 			
 			Draw(p);
         }
@@ -173,7 +173,7 @@ namespace stenciL.GameStates
 			if(mfFadeOutProgress < 1.0f)
 			{
 				mfFadeOutTime += (float)_time.ElapsedGameTime.TotalSeconds;
-				mfFadeOutProgress = (float)mfFadeOutTime*5.0f;
+				mfFadeOutProgress = mfFadeOutTime*5.0f;
 				
 				return false;
 			} else {
@@ -183,7 +183,7 @@ namespace stenciL.GameStates
         public override void DrawFadeOut()
         {
 			// map the fade in/out progress to [0, 1]
-            float p = (float)Math.Pow(Math.Min(1.0f, (float)mfFadeOutProgress),2);
+            float p = (float)Math.Pow(Math.Min(1.0f, mfFadeOutProgress),2);
 			
 			Draw(p);
         }

@@ -97,7 +97,7 @@ namespace stenciL.GameStates
 		
 		public override void DrawFadeIn( )
 		{
-            float fFade = (float)Math.Pow(1f - Math.Min(1f, (float)mfFadeInProgress), 2.0);
+            float fFade = (float)Math.Pow(1f - Math.Min(1f, mfFadeInProgress), 2.0);
 			Draw( fFade );
 		}
 		
@@ -116,7 +116,7 @@ namespace stenciL.GameStates
 
 		public override void DrawFadeOut( )
 		{
-            float fFade = (float)Math.Pow(Math.Min(1f, (float)mfFadeOutProgress), 2.0);
+            float fFade = (float)Math.Pow(Math.Min(1f, mfFadeOutProgress), 2.0);
 			Draw( fFade );                        
 		}
 
