@@ -25,7 +25,7 @@ namespace stenciL
 
         // Level data
         public int LastUnlockedLevel;
-        public GamerStatsData[] LevelStats = new GamerStatsData[10];
+        public GamerStatsData[] LevelStats = new GamerStatsData[stenciL.CampaignLevelCount];
 
         public bool[] UnlockedAchievements;
 
@@ -79,7 +79,7 @@ namespace stenciL
         {
             _output.Write(LastUnlockedLevel);
 
-            for (int i = 0; i < 10; ++i) {
+            for (int i = 0; i < stenciL.CampaignLevelCount; ++i) {
                 _output.Write(LevelStats[i].Attempts);
                 _output.Write(LevelStats[i].DestroyedEnemiesCount);
                 _output.Write(LevelStats[i].TotalEnemies);
@@ -130,7 +130,7 @@ namespace stenciL
 
             LastUnlockedLevel = Math.Min(9, _input.ReadInt32());
 
-            for (int i = 0, c = 10; i < c; ++i) {
+            for (int i = 0, c = stenciL.CampaignLevelCount; i < c; ++i) {
                 LevelStats[i].Attempts = _input.ReadInt32();
                 LevelStats[i].DestroyedEnemiesCount = _input.ReadInt32();
                 LevelStats[i].TotalEnemies = _input.ReadInt32();
@@ -160,7 +160,7 @@ namespace stenciL
 
             LastUnlockedLevel = Math.Min(9, _input.ReadInt32());
 
-            for (int i = 0, c = 10; i < c; ++i) {
+            for (int i = 0, c = stenciL.CampaignLevelCount; i < c; ++i) {
                 LevelStats[i].Attempts = _input.ReadInt32();
                 LevelStats[i].DestroyedEnemiesCount = _input.ReadInt32();
                 LevelStats[i].TotalEnemies = _input.ReadInt32();
@@ -190,7 +190,7 @@ namespace stenciL
 
             LastUnlockedLevel = Math.Min(9, _input.ReadInt32());
 
-            for (int i = 0, c = 10; i < c; ++i) {
+            for (int i = 0, c = stenciL.CampaignLevelCount; i < c; ++i) {
                 LevelStats[i].Attempts = _input.ReadInt32();
                 LevelStats[i].DestroyedEnemiesCount = _input.ReadInt32();
                 LevelStats[i].TotalEnemies = _input.ReadInt32();

@@ -351,7 +351,7 @@ namespace stenciL.GameStates
 
             mGame.SpriteBatch.Draw(mLevelPanelTex, v2TopLeft, Color.White);
 
-            for (int i = 0; i < 10; ++i) {
+            for (int i = 0; i < stenciL.CampaignLevelCount; ++i) {
                 Vector2 v2Offset = new Vector2(50 + ((i % 5) * 125), 50 + ((i / 5) * 125));
 
                 Texture2D tex;
