@@ -352,7 +352,7 @@ namespace stenciL.GameStates
             mGame.SpriteBatch.Draw(mLevelPanelTex, v2TopLeft, Color.White);
 
             for (int i = 0; i < stenciL.CampaignLevelCount; ++i) {
-                Vector2 v2Offset = new Vector2(50 + ((i % 5) * 125), 50 + ((i / 5) * 125));
+                Vector2 v2Offset = new Vector2(50 + ((i % siBlocksPerRow) * 125), 50 + ((i / siBlocksPerRow) * 125));
 
                 Texture2D tex;
                 Color blockColor = Player.PlayerSkinColors[mGame.PlayerSkinIndices[(int)mGame.PlayerInCharge]];
