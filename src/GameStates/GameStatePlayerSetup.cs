@@ -116,7 +116,7 @@ namespace stenciL.GameStates
 					break;
 			}
 			
-			maTeamSymbolTexs = new Texture2D[4];
+			maTeamSymbolTexs = new Texture2D[stenciL.MaxTeams];
 			for(int i = 0; i < miMaxTeam; i++)
 			{
 				maTeamSymbolTexs[i] = mContent.Load<Texture2D>("Sprites/Menu/SymbolTeam"+(i+1));
