@@ -458,15 +458,15 @@ namespace stenciL
 					if (TournamentRoundIndex != 0)
 					{
 						int winningTeam = ArenaInGame.GameMode.GetWinningTeam().TeamIndex;
-						List<PlayerIndex> winningSkierIndices = new List<PlayerIndex>();
+						List<PlayerIndex> winningPlayerIndices = new List<PlayerIndex>();
 						foreach (KeyValuePair<int, int> playerTeam in PlayerSetup.PlayerTeams)
 						{
 							int iPlayer = playerTeam.Key;
 							int iTeam = playerTeam.Value;
 							if (iTeam == winningTeam)
-								winningSkierIndices.Add((PlayerIndex)iPlayer);
+								winningPlayerIndices.Add((PlayerIndex)iPlayer);
 						}
-						PlayerInCharge = winningSkierIndices[Random.Next(winningSkierIndices.Count)];
+						PlayerInCharge = winningPlayerIndices[Random.Next(winningPlayerIndices.Count)];
 					}
 					GameStateMgr.SwitchState(GameModeSelect);
 					break;
@@ -474,16 +474,16 @@ namespace stenciL
 					if (TournamentRoundIndex != 0)
 					{
 						int winningTeam = ArenaInGame.GameMode.GetWinningTeam().TeamIndex;
-						List<PlayerIndex> loosingSkierIndices = new List<PlayerIndex>();
+						List<PlayerIndex> losingPlayerIndices = new List<PlayerIndex>();
 						foreach (KeyValuePair<int, int> playerTeam in PlayerSetup.PlayerTeams)
 						{
 							int iPlayer = playerTeam.Key;
 							int iTeam = playerTeam.Value;
 							if (iTeam != winningTeam)
-								loosingSkierIndices.Add((PlayerIndex)iPlayer);
+								losingPlayerIndices.Add((PlayerIndex)iPlayer);
 						}
-						if (loosingSkierIndices.Count > 0)
-							PlayerInCharge = loosingSkierIndices[Random.Next(loosingSkierIndices.Count)];
+						if (losingPlayerIndices.Count > 0)
+							PlayerInCharge = losingPlayerIndices[Random.Next(losingPlayerIndices.Count)];
 					}
 					GameStateMgr.SwitchState(GameModeSelect);
 					break;
