@@ -176,8 +176,8 @@ namespace stenciL.GameStates
             mGame.DrawBlurredText(mGame.SmallFont, player.PlayerName, _vTopLeft + new Vector2(100, 35), Color.White);
             
             int winCount = mGameInstance.GameMode.Teams[player.PlayerTeam].Score;
-            string cString = winCount == 1 ? Strings.OneMatchWon : string.Format(Strings.MatchesWon, mGameInstance.GameMode.Teams[player.PlayerTeam].Score);
-            mGame.DrawBlurredText(mGame.SmallFont, cString, _vTopLeft + new Vector2(100, 65), Color.White * 0.5f);
+            string strMatchesWon = winCount == 1 ? Strings.OneMatchWon : string.Format(Strings.MatchesWon, mGameInstance.GameMode.Teams[player.PlayerTeam].Score);
+            mGame.DrawBlurredText(mGame.SmallFont, strMatchesWon, _vTopLeft + new Vector2(100, 65), Color.White * 0.5f);
         }
 
         #endregion
