@@ -26,14 +26,14 @@ namespace stenciL.InGame.Particles
         public Particle CreateRandomParticle(Vector2 _vPosition, Random _random)
         {
             Vector2 vRandomSpeed = new Vector2((float)_random.NextDouble() * SpeedRange - SpeedRange / 2.0f, (float)_random.NextDouble() * SpeedRange - SpeedRange / 2.0f);
-            float fInitialLife = 0.0f + 0.3f * (float)_random.NextDouble();
+            float fLifeDuration = 0.0f + 0.3f * (float)_random.NextDouble();
 
             return new Particle(
                 _vPosition,
                 (float)Math.Atan2((float)vRandomSpeed.Y, (float)vRandomSpeed.X),
                 vRandomSpeed,
                 0.2f + 0.8f * (float)_random.NextDouble(),
-                fInitialLife
+                fLifeDuration
                 );
         }
 
