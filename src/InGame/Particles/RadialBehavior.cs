@@ -30,7 +30,7 @@ namespace stenciL.InGame.Particles
 
             return new Particle(
                 _vPosition,
-                (float)Math.Atan2((float)vRandomSpeed.Y, (float)vRandomSpeed.X),
+                (float)Math.Atan2(vRandomSpeed.Y, vRandomSpeed.X),
                 vRandomSpeed,
                 0.2f + 0.8f * (float)_random.NextDouble(),
                 fLifeDuration
