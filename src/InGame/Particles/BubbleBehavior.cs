@@ -15,8 +15,7 @@ namespace stenciL.InGame.Particles
 
         public Particle CreateRandomParticle(Vector2 _vPosition, Random _random)
         {
-            Particle particle = new Particle(_vPosition, 0.0f, new Vector2((float)_random.NextDouble() * 1000.0f - 500.0f, (float)_random.NextDouble() * 1000.0f - 500.0f), 0.2f + 0.8f * (float)_random.NextDouble(), 0.2f + 0.5f * (float)_random.NextDouble());
-            return particle;
+            return new Particle(_vPosition, 0.0f, new Vector2((float)_random.NextDouble() * 1000.0f - 500.0f, (float)_random.NextDouble() * 1000.0f - 500.0f), 0.2f + 0.8f * (float)_random.NextDouble(), 0.2f + 0.5f * (float)_random.NextDouble());
         }
 
         public void UpdateParticles(ref Particle[] _aParticles, float _fElapsedTime)
