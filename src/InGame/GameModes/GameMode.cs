@@ -117,9 +117,9 @@ namespace stenciL.InGame.GameModes
 				Vehicle vehicle = player.Vehicle;
 
 				if ((vehicle.Position.Y > mGameInstance.LevelRenderer.MapHeight + 50f) ||
-					(vehicle.Position.Y < -1000f) ||
-					(vehicle.Position.X > mGameInstance.LevelRenderer.MapWidth + 1000f) ||
-					(vehicle.Position.X < -1000f))
+					(vehicle.Position.Y < -sfMaxMapDistance) ||
+					(vehicle.Position.X > mGameInstance.LevelRenderer.MapWidth + sfMaxMapDistance) ||
+					(vehicle.Position.X < -sfMaxMapDistance))
 				{
 					vehicle.Explode(ExplodeReason.FallOut);
 				}
@@ -193,9 +193,9 @@ namespace stenciL.InGame.GameModes
 				if (player.Vehicle.IsAlive)
 				{
 					if ((player.Vehicle.Position.Y > mGameInstance.LevelRenderer.MapHeight + 50f) ||
-						(player.Vehicle.Position.Y < -1000f) ||
-						(player.Vehicle.Position.X > mGameInstance.LevelRenderer.MapWidth + 1000f) ||
-						(player.Vehicle.Position.X < -1000f))
+						(player.Vehicle.Position.Y < -sfMaxMapDistance) ||
+						(player.Vehicle.Position.X > mGameInstance.LevelRenderer.MapWidth + sfMaxMapDistance) ||
+						(player.Vehicle.Position.X < -sfMaxMapDistance))
 					{
 						player.Vehicle.Explode(ExplodeReason.FallOut);
 					}
