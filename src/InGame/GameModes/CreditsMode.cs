@@ -38,7 +38,7 @@ namespace stenciL.InGame.GameModes
         /// <param name="_gameInstance">The GameInstance to which this instance belongs.</param>
         public CreditsMode(GameInstance _gameInstance) : base(_gameInstance, null, null)
         {
-            Teams = new Team[4];
+            Teams = new Team[stenciL.MaxTeams];
             foreach (Player player in mGameInstance.Players.Values)
             {
                 if (player != null && Teams[player.PlayerTeam] == null)

@@ -12,7 +12,7 @@ namespace stenciL.InGame.GameModes
         {
             //create the teams
 
-            Teams = new Team[4];
+            Teams = new Team[stenciL.MaxTeams];
             foreach (Player player in mGameInstance.Players.Values)
             {
                 if (player != null)

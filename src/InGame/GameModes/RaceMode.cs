@@ -80,7 +80,7 @@ namespace stenciL.InGame.GameModes
             FreezeOnComplete = false;
             CollectibleRespawn = false;
 
-            Teams = new Team[4];
+            Teams = new Team[stenciL.MaxTeams];
             miPlayerIndex = -1;
             foreach (Player player in mGameInstance.Players.Values)
             {

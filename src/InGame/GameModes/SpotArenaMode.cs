@@ -87,7 +87,7 @@ namespace stenciL.InGame.GameModes
         }
       }
 
-      Teams = new Team[4];
+      Teams = new Team[MaxTeam];
       foreach (Player player in mGameInstance.Players.Values)
       {
         if (null != player && null == Teams[player.PlayerTeam])
