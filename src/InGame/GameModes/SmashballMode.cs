@@ -104,8 +104,8 @@ namespace stenciL.InGame.GameModes
 
             mstrbScoreInfo = new StringBuilder(10, 10);
 
-            maqfRugbyKills = new Queue<float>[4];
-            for (int i = 0; i < 4; ++i) {
+            maqfRugbyKills = new Queue<float>[stenciL.MaxPlayers];
+            for (int i = 0; i < stenciL.MaxPlayers; ++i) {
                 maqfRugbyKills[i] = new Queue<float>();
             }
 
