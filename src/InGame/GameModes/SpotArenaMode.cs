@@ -127,23 +127,23 @@ namespace stenciL.InGame.GameModes
 
     public override void DrawHUD()
     {
-      float fTeams;
+      float fTotalTeamScoreXOffset;
 
-      fTeams = 0;
+      fTotalTeamScoreXOffset = 0;
       foreach (var team in Teams)
       {
         if (null != team)
         {
           mstrbTeamScore.Length = 0;
           mstrbTeamScore.Concat(team.Score);
-          fTeams += 70 + mGameInstance.Game.MenuFont.MeasureString(mstrbTeamScore).X + 10;
+          fTotalTeamScoreXOffset += 70 + mGameInstance.Game.MenuFont.MeasureString(mstrbTeamScore).X + 10;
         }
       }
 
       {
         float fXStart;
 
-        fXStart = InternalMode.Width / 2f - fTeams / 2f;
+        fXStart = InternalMode.Width / 2f - fTotalTeamScoreXOffset / 2f;
         foreach (var team in Teams)
         {
           if (null != team)
