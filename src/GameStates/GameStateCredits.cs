@@ -114,8 +114,8 @@ namespace stenciL.GameStates
 			Draw();
 			
 			mGame.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, mGame.SpriteMatrix);
-			Color lFadeInColor = Color.Black * (mfFadeOutProgress);
-			mGame.SpriteBatch.Draw(mGame.WhitePixelTex, new Rectangle(0, 0, InternalMode.Width + 1, InternalMode.Height + 1), lFadeInColor);
+			Color lFadeOutColor = Color.Black * (mfFadeOutProgress);
+			mGame.SpriteBatch.Draw(mGame.WhitePixelTex, new Rectangle(0, 0, InternalMode.Width + 1, InternalMode.Height + 1), lFadeOutColor);
 			mGame.SpriteBatch.End();
 		}
 		
